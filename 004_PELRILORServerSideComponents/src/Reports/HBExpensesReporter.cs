@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Data.OleDb;
+using System.EnterpriseServices;
+using System.Runtime.InteropServices;
+
+namespace PELRILOR.ServerSideComponents.Reports
+{
+	/// <summary>
+	/// Получение информации о расходах
+	/// </summary>
+	[ComVisible(true), 
+	Guid("C821BEFB-E0E3-4817-B607-391D8BDDB9C4"), 
+	ClassInterface(ClassInterfaceType.None),
+	ComDefaultInterface(typeof(IHBReporter)),
+	Description("Компонент HB 2.0 \"Отчет по расходам\""),
+	Transaction(TransactionOption.NotSupported),
+	PrivateComponent]
+	public sealed class HBExpensesReporter : HBReporterBase
+	{
+		#region Закрытые поля
+
+		// Проводки по расходам: валюта ('1' или '2.*') в дебете, наименование расхода
+		// ('20.x.y') в кредите; type_id - код вида расхода ('20.x'). {0} - условие отбора.
+		private const string _query = @"SELECT {0} FROM (((SELECT date_, credit, LEFT(credit, InStr(InStr(credit, '.') + 1, credit, '.') - 1) AS type_id, sum_ FROM transactions_log WHERE (debit = '1') AND (credit LIKE '20.%') OR (debit LIKE '2.%') AND (credit LIKE '20.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.type_id = accounts.name_) INNER JOIN accounts accounts_1 ON derivedtbl_1.credit = accounts_1.name_) WHERE 1=1 {1} {2}{3}{4}{5} GROUP BY {6}";
+
+		// Объект соединения с поставщиком данных
+		private OleDbConnection _connection;
+
+		// Начало периода
+		private DateTime? _start_date = null;
+
+		// Окончание периода
+		private DateTime? _end_date = null;
+
+		#endregion
+
+		#region Конструктор
+
+		/// <summary>
+		/// Конструктор по умолчанию
+		/// </summary>
+		public HBExpensesReporter()
+		{ }
+
+		#endregion
+
+		#region Предназначенные для экземпляра методы
+
+		/// <summary>
+		/// Null dates leave that end of the period open.
+		/// </summary>
+		public static HBExpensesReporter CreateExpensesReporter(OleDbConnection connection, DateTime? startDate, DateTime? endDate)
+		{
+			HBExpensesReporter expensesReporter = new HBExpensesReporter();
+
+			expensesReporter.InitializeComponent(connection, startDate, endDate);
+
+			return expensesReporter;
+		}
+
+		private void InitializeComponent(OleDbConnection connection, DateTime? startDate, DateTime? endDate)
+		{
+			_connection = connection;
+			_start_date = startDate;
+			_end_date = endDate;
+		}
+
+		#endregion
+
+		#region Перекрытые методы HBReporterBase
+
+		/// <summary>
+		/// Depth 0 gives the expense types, depth 1 (type) the names of that type, depth 2 (type,
+		/// name) the dates. Each node is "text: sum"; a path segment is the bare text before ": ".
+		/// </summary>
+		protected override string[] GetReportNodesCore(string[] path)
+		{
+			try
+			{
+				switch (path.Length)
+				{
+					case 0:
+						return _GetReportNodes("accounts.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", string.Empty, "accounts.describe_");
+
+					case 1:
+						return _GetReportNodes("accounts_1.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts.describe_ = ?)", "accounts_1.describe_", path[0]);
+
+					case 2:
+						return _GetReportNodes("derivedtbl_1.date_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts.describe_ = ?) AND (accounts_1.describe_ = ?)", "derivedtbl_1.date_", path[0], path[1]);
+
+					default:
+						return new string[0];
+				}
+			}
+			catch (NullReferenceException)
+			{
+				// A null path returns a single placeholder node, as in the other reporters.
+				return new string[] { "Расходы" };
+			}
+		}
+
+		/// <summary>
+		/// The name parameters come first, then the optional bounds, as the ? marks appear.
+		/// </summary>
+		private string[] _GetReportNodes(string columns, string filter, string groupBy, params string[] names)
+		{
+			List<string> items = new List<string>();
+
+			using (OleDbCommand command = _connection.CreateCommand())
+			{
+				command.CommandText = string.Format(_query, columns, filter,
+					_start_date.HasValue || _end_date.HasValue ? "AND " : string.Empty,
+					_start_date.HasValue ? "(derivedtbl_1.date_ >= ?)" : string.Empty,
+					_start_date.HasValue && _end_date.HasValue ? " AND " : string.Empty,
+					_end_date.HasValue ? "(derivedtbl_1.date_ <= ?)" : string.Empty,
+					groupBy);
+
+				foreach (string name in names)
+					command.Parameters.AddWithValue("?", name);
+
+				if (_start_date.HasValue)
+					command.Parameters.AddWithValue("?", _start_date);
+
+				if (_end_date.HasValue)
+					command.Parameters.AddWithValue("?", _end_date);
+
+				using (OleDbDataReader reader = command.ExecuteReader())
+					while (reader.Read())
+						items.Add(string.Format("{0}: {1}", reader["expr"] is DateTime ? ((DateTime)reader["expr"]).ToShortDateString() : reader["expr"], reader["sum_"]));
+
+				return items.ToArray();
+			}
+		}
+
+		#endregion
+	}
+}

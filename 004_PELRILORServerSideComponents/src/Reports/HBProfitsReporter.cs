@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Data.OleDb;
+using System.EnterpriseServices;
+using System.Runtime.InteropServices;
+
+namespace PELRILOR.ServerSideComponents.Reports
+{
+	/// <summary>
+	/// Получение информации о доходах
+	/// </summary>
+	[ComVisible(true), 
+	Guid("00CF8769-431B-4149-8B6D-EB2B9CC01DFF"), 
+	ClassInterface(ClassInterfaceType.None),
+	ComDefaultInterface(typeof(IHBReporter)),
+	Description("Компонент HB 2.0 \"Отчет по доходам\""),
+	Transaction(TransactionOption.NotSupported),
+	PrivateComponent]
+	public sealed class HBProfitsReporter : HBReporterBase
+	{
+		#region Закрытые поля
+
+		// Проводки по доходам: наименование дохода ('30.x') в дебете, валюта ('1' или '2.*')
+		// в кредите.
+		private const string _query = @"SELECT {0} FROM ((SELECT date_, debit, sum_ FROM transactions_log WHERE (debit LIKE '30.%') AND (credit = '1') OR (debit LIKE '30.%') AND (credit LIKE '2.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) WHERE 1=1 {1} {2}{3}{4}{5} GROUP BY {6}";
+
+		// Объект соединения с поставщиком данных
+		private OleDbConnection _connection;
+
+		// Начало периода
+		private DateTime? _start_date = null;
+
+		// Окончание периода
+		private DateTime? _end_date = null;
+
+		#endregion
+
+		#region Конструктор
+
+		/// <summary>
+		/// Конструктор по умолчанию
+		/// </summary>
+		public HBProfitsReporter()
+		{ }
+
+		#endregion
+
+		#region Предназначенные для экземпляра методы
+
+		/// <summary>
+		/// Null dates leave that end of the period open.
+		/// </summary>
+		public static HBProfitsReporter CreateProfitsReporter(OleDbConnection connection, DateTime? startDate, DateTime? endDate)
+		{
+			HBProfitsReporter profitsReporter = new HBProfitsReporter();
+
+			profitsReporter.InitializeComponent(connection, startDate, endDate);
+
+			return profitsReporter;
+		}
+
+		private void InitializeComponent(OleDbConnection connection, DateTime? startDate, DateTime? endDate)
+		{
+			_connection = connection;
+			_start_date = startDate;
+			_end_date = endDate;
+		}
+
+		#endregion
+
+		#region Перекрытые методы HBReporterBase
+
+		/// <summary>
+		/// Depth 0 gives the profit names, depth 1 (name) the dates. Each node is "text: sum"; a
+		/// path segment is the bare text before ": ".
+		/// </summary>
+		protected override string[] GetReportNodesCore(string[] path)
+		{
+			try
+			{
+				switch (path.Length)
+				{
+					case 0:
+						return _GetReportNodes("accounts.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", string.Empty, "accounts.describe_");
+
+					case 1:
+						return _GetReportNodes("derivedtbl_1.date_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts.describe_ = ?)", "derivedtbl_1.date_", path[0]);
+
+					default:
+						return new string[0];
+				}
+			}
+			catch (NullReferenceException)
+			{
+				// A null path returns a single placeholder node, as in the other reporters.
+				return new string[] { "Доходы" };
+			}
+		}
+
+		/// <summary>
+		/// The name parameters come first, then the optional bounds, as the ? marks appear.
+		/// </summary>
+		private string[] _GetReportNodes(string columns, string filter, string groupBy, params string[] names)
+		{
+			List<string> items = new List<string>();
+
+			using (OleDbCommand command = _connection.CreateCommand())
+			{
+				command.CommandText = string.Format(_query, columns, filter,
+					_start_date.HasValue || _end_date.HasValue ? "AND " : string.Empty,
+					_start_date.HasValue ? "(derivedtbl_1.date_ >= ?)" : string.Empty,
+					_start_date.HasValue && _end_date.HasValue ? " AND " : string.Empty,
+					_end_date.HasValue ? "(derivedtbl_1.date_ <= ?)" : string.Empty,
+					groupBy);
+
+				foreach (string name in names)
+					command.Parameters.AddWithValue("?", name);
+
+				if (_start_date.HasValue)
+					command.Parameters.AddWithValue("?", _start_date);
+
+				if (_end_date.HasValue)
+					command.Parameters.AddWithValue("?", _end_date);
+
+				using (OleDbDataReader reader = command.ExecuteReader())
+					while (reader.Read())
+						items.Add(string.Format("{0}: {1}", reader["expr"] is DateTime ? ((DateTime)reader["expr"]).ToShortDateString() : reader["expr"], reader["sum_"]));
+
+				return items.ToArray();
+			}
+		}
+
+		#endregion
+	}
+}
