@@ -222,7 +222,7 @@ namespace PELRILOR.ServerSideComponents.Connection
     InterfaceType(ComInterfaceType.InterfaceIsIDispatch),
     Description("Предстовляет собой открытое подключение к серверу приложения HB")
     ]
-    public interface IHBConnection : IDisposable
+    public interface IHBConnection : IHBFactory, IDisposable
     {
         void Open(string userName, string password);
         void Close();

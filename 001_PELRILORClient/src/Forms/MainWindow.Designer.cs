@@ -87,6 +87,7 @@ namespace PELRILOR.Client.Forms
       this.exitToolStripMenuItem.Name="exitToolStripMenuItem";
       this.exitToolStripMenuItem.Size=new System.Drawing.Size(171,22);
       this.exitToolStripMenuItem.Text="Выход";
+      this.exitToolStripMenuItem.Click+=new System.EventHandler(this.exitToolStripMenuItem_Click);
       //
       // windowToolStripMenuItem
       //

@@ -54,6 +54,8 @@ namespace PELRILOR.Client.Forms
     protected override void Dispose(bool disposing)
     {
       if(disposing&&(this.components!=null)) this.components.Dispose();
+      // The views of the sections not shown are no children of the window.
+      if(disposing) foreach(HbControl control in this._hb_controls) control.Dispose();
       base.Dispose(disposing);
     }
 
@@ -68,6 +70,43 @@ namespace PELRILOR.Client.Forms
       {
         MessageBox.Show(exc.Message,exc.GetType().Name,MessageBoxButtons.OK,MessageBoxIcon.Error);
       }
+    }
+
+    /// <summary>
+    /// Creates one view a section and keeps it in the tag of the section's toolbar button, shows
+    /// the first section and fills the balances on the status strip.
+    /// </summary>
+    private void _Load()
+    {
+      this._AddSection(this.toolStripButton_expenses,PELRILOR.Client.Controls.OperationsControl.CreateExpenses(this._hb_connect));
+      this._AddSection(this.toolStripButton_profits,PELRILOR.Client.Controls.OperationsControl.CreateProfits(this._hb_connect));
+      this._AddSection(this.currentyToolStripButton,PELRILOR.Client.Controls.OperationsControl.CreateCurrency(this._hb_connect));
+      this._AddSection(this.toolStripButton_deposits,PELRILOR.Client.Controls.OperationsControl.CreateDeposits(this._hb_connect));
+      this._AddSection(this.liabilityToolStripButton,PELRILOR.Client.Controls.OperationsControl.CreateLiabilities(this._hb_connect));
+      this._AddSection(this.toolStripButton_reports,new PELRILOR.Client.Controls.ReportsControl(this._hb_connect));
+
+      // controlPanel_ControlAdded joins a view's toolbar after the panel's last row. Mono fills
+      // the rows of a tool strip panel at its layout only, which has not run yet while the window
+      // loads, so it is laid out first.
+      this.toolStripPanel1.PerformLayout();
+      this.toolStripButton_expenses.PerformClick();
+      this.MainWindow_RebuildStatusStrip();
+    }
+
+    private void _AddSection(ToolStripButton button,HbControl control)
+    {
+      // A view that changes or reloads data refreshes the balances.
+      control.DataChanged+=delegate(object sender,EventArgs e)
+      {
+        this.MainWindow_RebuildStatusStrip();
+      };
+      button.Tag=control;
+      this._hb_controls.Add(control);
+    }
+
+    private void exitToolStripMenuItem_Click(object sender,EventArgs e)
+    {
+      this.Close();
     }
 
     private void about_MenuItem_Click(object sender,EventArgs e)
