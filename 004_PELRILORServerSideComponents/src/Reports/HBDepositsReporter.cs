@@ -216,7 +216,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 				// a bound exists, and " AND " only when both exist, so any mix of null dates gives
 				// a well-formed clause. Both bounds are inclusive.
 				foreach (string s in new string[5]{@"SELECT SUM(derivedtbl_1.sum_) AS sum_, accounts.describe_ AS currency_name FROM ((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '2.%') AND (credit LIKE '3.%') OR (debit = '1') AND (credit LIKE '3.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) " + ((_start_date != null || _end_date != null) ? "WHERE " : string.Empty), 
-					((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), " GROUP BY accounts.describe_"})
+					((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), " GROUP BY accounts.describe_"})
 					command.CommandText += s;
 				// Parameters follow the placeholder order: start before end, each added only if
 				// its placeholder was emitted.
@@ -242,7 +242,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 				// Mirror of the inflows: a '3.%' account pays out to a '2.%' account or to '1'.
 				// The join is on credit, the receiving side, to get the currency name.
 				foreach (string s in new string[5] { "SELECT SUM(derivedtbl_1.sum_) AS sum_, accounts.describe_ AS currency_name FROM ((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '3.%') AND (credit LIKE '2.%') OR (debit LIKE '3.%') AND (credit = '1')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.credit = accounts.name_) " + ((_start_date != null || _end_date != null) ? "WHERE " : string.Empty), 
-					((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), " GROUP BY accounts.describe_" })
+					((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), " GROUP BY accounts.describe_" })
 					command.CommandText += s;
 				if (_start_date != null)
 					command.Parameters.AddWithValue("?", _start_date);
@@ -303,7 +303,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                             WHERE 
                                 (debit LIKE '2.%') AND (credit LIKE '3.%') OR 
                                 (debit = '1') AND (credit LIKE '3.%')) derivedtbl_1 INNER JOIN 
-                            accounts ON derivedtbl_1.debit = accounts.name_) " + ((_start_date != null || _end_date != null) ? "WHERE " : string.Empty), ((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), @" 
+                            accounts ON derivedtbl_1.debit = accounts.name_) " + ((_start_date != null || _end_date != null) ? "WHERE " : string.Empty), ((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), @" 
                         GROUP BY accounts.describe_
                         UNION ALL
                         SELECT 
@@ -315,7 +315,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                             WHERE 
                                 (debit LIKE '3.%') AND (credit LIKE '2.%') OR 
                                 (debit LIKE '3.%') AND (credit = '1')) derivedtbl_1 INNER JOIN 
-                            accounts ON derivedtbl_1.credit = accounts.name_) " + ((_start_date != null || _end_date != null) ? "WHERE " : string.Empty), ((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), @" 
+                            accounts ON derivedtbl_1.credit = accounts.name_) " + ((_start_date != null || _end_date != null) ? "WHERE " : string.Empty), ((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), @" 
                         GROUP BY accounts.describe_)
                     GROUP BY currency_name" })
 					command.CommandText += s;
@@ -374,7 +374,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 				// instead of opening a WHERE. accounts is the currency side and accounts_1 is the
 				// deposit side.
 				foreach (string s in new string[5] { "SELECT SUM(derivedtbl_1.sum_) AS sum_, accounts_1.describe_ AS deposit_name FROM (((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '2.%') AND (credit LIKE '3.%') OR (debit = '1') AND (credit LIKE '3.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) INNER JOIN accounts accounts_1 ON derivedtbl_1.credit = accounts_1.name_) WHERE (accounts.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), 
-					((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), " GROUP BY accounts_1.describe_" })
+					((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), " GROUP BY accounts_1.describe_" })
 					command.CommandText += s;
 				// Bound first because its placeholder comes before the date placeholders.
 				command.Parameters.AddWithValue("?", currencyName);
@@ -397,7 +397,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 			using (OleDbCommand command = _connection.CreateCommand())
 			{
 				foreach (string s in new string[5] { "SELECT SUM(derivedtbl_1.sum_) AS sum_, accounts_1.describe_ AS deposit_name FROM (((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '3.%') AND (credit LIKE '2.%') OR (debit LIKE '3.%') AND (credit = '1')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.credit = accounts.name_) INNER JOIN accounts accounts_1 ON derivedtbl_1.debit = accounts_1.name_) WHERE (accounts.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), 
-					((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), " GROUP BY accounts_1.describe_" })
+					((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), " GROUP BY accounts_1.describe_" })
 					command.CommandText += s;
 				command.Parameters.AddWithValue("?", currencyName);
 				if (_start_date != null)
@@ -459,7 +459,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                             accounts ON derivedtbl_1.debit = accounts.name_) INNER JOIN 
                             accounts accounts_1 ON derivedtbl_1.credit = accounts_1.name_) 
                         WHERE 
-                            (accounts.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), @" 
+                            (accounts.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), @" 
                         GROUP BY accounts_1.describe_
                         UNION ALL
                         SELECT 
@@ -474,7 +474,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                             accounts ON derivedtbl_1.credit = accounts.name_) INNER JOIN 
                             accounts accounts_1 ON derivedtbl_1.debit = accounts_1.name_) 
                         WHERE 
-                            (accounts.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), @" 
+                            (accounts.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), @" 
                         GROUP BY accounts_1.describe_)
                     GROUP BY deposit_name" })
 					command.CommandText += s;
@@ -529,7 +529,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 				// Grouped by the stored date_ value, so there is one node per distinct date. Each
 				// node is labelled with the current culture's short date format.
 				foreach (string s in new string[5] { "SELECT SUM(derivedtbl_1.sum_) AS sum_, derivedtbl_1.date_ FROM (((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '2.%') AND (credit LIKE '3.%') OR (debit = '1') AND (credit LIKE '3.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) INNER JOIN accounts accounts_1 ON derivedtbl_1.credit = accounts_1.name_) WHERE (accounts.describe_ = ?) AND (accounts_1.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), 
-					((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), " GROUP BY derivedtbl_1.date_" })
+					((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), " GROUP BY derivedtbl_1.date_" })
 					command.CommandText += s;
 				// Currency then deposit, matching the order of the two describe_ placeholders,
 				// followed by the optional bounds.
@@ -554,7 +554,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 			using (OleDbCommand command = _connection.CreateCommand())
 			{
 				foreach (string s in new string[5] { "SELECT SUM(derivedtbl_1.sum_) AS sum_, derivedtbl_1.date_ FROM (((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '3.%') AND (credit LIKE '2.%') OR (debit LIKE '3.%') AND (credit = '1')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.credit = accounts.name_) INNER JOIN accounts accounts_1 ON derivedtbl_1.debit = accounts_1.name_) WHERE (accounts.describe_ = ?) AND (accounts_1.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), 
-					((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), " GROUP BY derivedtbl_1.date_" })
+					((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), " GROUP BY derivedtbl_1.date_" })
 					command.CommandText += s;
 				command.Parameters.AddWithValue("?", currencyName);
 				command.Parameters.AddWithValue("?", depositName);
@@ -617,7 +617,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                             accounts accounts_1 ON derivedtbl_1.credit = accounts_1.name_) 
                         WHERE 
                             (accounts.describe_ = ?) AND 
-                            (accounts_1.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), @" 
+                            (accounts_1.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), @" 
                         GROUP BY derivedtbl_1.date_
                         UNION ALL
                         SELECT 
@@ -633,7 +633,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                             accounts accounts_1 ON derivedtbl_1.debit = accounts_1.name_) 
                         WHERE 
                             (accounts.describe_ = ?) AND 
-                            (accounts_1.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(transactions_log.date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(transactions_log.date_ <= ?)" : string.Empty), @" 
+                            (accounts_1.describe_ = ?) " + ((_start_date != null || _end_date != null) ? "AND " : string.Empty), ((_start_date != null) ? "(date_ >= ?)" : string.Empty), ((_start_date != null && _end_date != null) ? " AND " : string.Empty), ((_end_date != null) ? "(date_ <= ?)" : string.Empty), @" 
                         GROUP BY derivedtbl_1.date_)
                     GROUP BY date_" })
 					command.CommandText += s;

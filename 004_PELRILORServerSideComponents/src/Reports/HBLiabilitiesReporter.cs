@@ -233,9 +233,9 @@ namespace PELRILOR.ServerSideComponents.Reports
             {
                 command.CommandText = string.Format(query, predicate,
                     _start_date.HasValue || _end_date.HasValue ? "AND " : string.Empty, //1
-                    _start_date.HasValue ? "(transactions_log.date_ >= ?)" : string.Empty, //2
+                    _start_date.HasValue ? "(date_ >= ?)" : string.Empty, //2
                     _start_date.HasValue && _end_date.HasValue ? " AND " : string.Empty, //3
-                    _end_date.HasValue ? "(transactions_log.date_ <= ?)" : string.Empty); //4
+                    _end_date.HasValue ? "(date_ <= ?)" : string.Empty); //4
 
                 foreach (object item in parameters)
                     command.Parameters.AddWithValue("?", item);
@@ -278,7 +278,7 @@ namespace PELRILOR.ServerSideComponents.Reports
             {
                 // Only one placeholder, {0}, is filled. Remainder queries must not contain other
                 // format braces.
-                command.CommandText = string.Format(query, _end_date.HasValue ? "AND (transactions_log.date_ <= ?)" : string.Empty);
+                command.CommandText = string.Format(query, _end_date.HasValue ? "AND (date_ <= ?)" : string.Empty);
 
                 foreach (object item in parameters)
                     command.Parameters.AddWithValue("?", item);

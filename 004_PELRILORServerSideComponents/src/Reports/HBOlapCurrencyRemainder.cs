@@ -137,7 +137,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                     from
                         (select date_,sum_,describe_ AS currency_name 
                         from
-                            ((SELECT tbl_1.date_,max(tbl_1.sum_)+sum(tbl_2.sum_) as sum_,tbl_1.currency_id
+                            ((SELECT tbl_1.date_,max(tbl_1.sum_)+iif(sum(tbl_2.sum_) is null,0,sum(tbl_2.sum_)) as sum_,tbl_1.currency_id
                             FROM
                                 ((SELECT date_,sum(sum_) as sum_,currency_id
                                 FROM

@@ -112,7 +112,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                             derivedtbl_a.date_, 
                             derivedtbl_a.deposit_id, 
                             derivedtbl_a.currency_id, 
-                            MAX(derivedtbl_a.sum_) + SUM(derivedtbl_b.sum_) AS sum_
+                            MAX(derivedtbl_a.sum_) + IIF(SUM(derivedtbl_b.sum_) IS NULL, 0, SUM(derivedtbl_b.sum_)) AS sum_
                         FROM
                             ((SELECT MAX(date_) AS date_, deposit_id, currency_id, SUM(sum_) AS sum_
                             FROM
