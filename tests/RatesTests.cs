@@ -13,14 +13,21 @@ namespace PELRILOR.Tests
 {
     // The currency rates (C5, P1): RURatesProvider through its DailyInfo client against the web
     // stand-in, started in this process and used as the HTTP proxy, as the client's start does;
-    // the main window's rate labels and its report sent to the Excel stand-in.
-    public class RatesTests
+    // the main window's rate labels and its report sent to the Excel stand-in; the providers
+    // offered by Options.
+    public class RatesTests : IDisposable
     {
         static readonly int Port = HB.WebServices.Program.Start(0);
+        readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
 
         public RatesTests()
         {
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Port);
+        }
+
+        public void Dispose()
+        {
+            WebRequest.DefaultWebProxy = _proxy;
         }
 
         [Fact]
@@ -79,45 +86,70 @@ namespace PELRILOR.Tests
             Assert.Equal(-1, provider.GetCurrencyRateDaily(provider.GetCurrencies()[0], new DateTime(2026, 12, 6)));
         }
 
-        // Signs in to a new database as a user would, gives the window the rates provider and shows
-        // the rates of USD and EUR on its status strip.
+        [Fact]
+        public void OptionsOfferTheProvidersByDescriptionAndSaveTheChosenId()
+        {
+            var settings = PELRILOR.Client.Properties.Settings.Default;
+            settings.CurrencyRatesProvider = "none";
+            OnUiThread(() =>
+            {
+                using (var options = new Options())
+                {
+                    options.Show();
+                    var combo = (ComboBox)options.Controls.Find("providerComboBox", true)[0];
+                    Assert.Equal(new[] { "Центральный Банк России" }, combo.Items.Cast<object>().Select(combo.GetItemText));
+                    // The provider in use is not among them: nothing is chosen.
+                    Assert.Equal(-1, combo.SelectedIndex);
+                    combo.SelectedIndex = 0;
+                    ((Button)options.Controls.Find("okButton", true)[0]).PerformClick();
+                }
+            });
+            Assert.Equal("06C380F2-910E-4C8A-A3CB-BE970F9F8679", settings.CurrencyRatesProvider);
+        }
+
+        // Signs in to a new database as a user would; the window's start finds the provider that
+        // the settings name and shows the rates of USD and EUR on its status strip.
         static void WithRates(Action<MainWindow, ToolStripStatusLabel[]> body)
         {
             TestDatabase.Setup();
+            PELRILOR.Client.Properties.Settings.Default.ShowCurrencies = "USD;EUR";
+            OnUiThread(() =>
+            {
+                MainWindow window;
+                using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+                {
+                    timer.Tick += delegate
+                    {
+                        foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !f.InvokeRequired).ToList())
+                        {
+                            if (form is Login)
+                            {
+                                form.Controls.Find("passwordTextBox", true)[0].Text = "admin";
+                                ((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
+                            }
+                            else if (form is SelectTablespace) ((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
+                        }
+                    };
+                    timer.Start();
+                    window = new MainWindow();
+                }
+                window.Show();
+                var strip = (StatusStrip)Field(window, "statusStrip1");
+                Func<ToolStripStatusLabel[]> labels = () => strip.Items.OfType<ToolStripStatusLabel>().Where(l => l.Tag != null).ToArray();
+                // The rates come on the window's worker thread.
+                for (DateTime end = DateTime.Now.AddSeconds(30); labels().Length < 2 && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
+                body(window, labels());
+                window.Close();
+            });
+        }
+
+        static void OnUiThread(Action body)
+        {
             Exception error = null;
             var thread = new Thread(() =>
             {
-                try
-                {
-                    MainWindow window;
-                    using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
-                    {
-                        timer.Tick += delegate
-                        {
-                            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
-                            {
-                                if (form is Login)
-                                {
-                                    form.Controls.Find("passwordTextBox", true)[0].Text = "admin";
-                                    ((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
-                                }
-                                else if (form is SelectTablespace) ((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
-                            }
-                        };
-                        timer.Start();
-                        window = new MainWindow();
-                    }
-                    window.Show();
-                    typeof(MainWindow).GetField("_hb_currency_rates_provider", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, new RURatesProvider());
-                    typeof(MainWindow).GetMethod("_ShowCurrenciesRates", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { new[] { "USD", "EUR" } });
-                    var strip = (StatusStrip)Field(window, "statusStrip1");
-                    body(window, strip.Items.OfType<ToolStripStatusLabel>().Where(l => l.Tag != null).ToArray());
-                    window.Close();
-                }
-                catch (Exception exc)
-                {
-                    error = exc;
-                }
+                try { body(); }
+                catch (Exception exc) { error = exc; }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();

@@ -74,7 +74,8 @@ namespace PELRILOR.Client.Forms
 
     /// <summary>
     /// Creates one view a section and keeps it in the tag of the section's toolbar button, shows
-    /// the first section and fills the balances on the status strip.
+    /// the first section and fills the balances on the status strip, then starts the currency
+    /// rates, the quiet check for updates and the product counter.
     /// </summary>
     private void _Load()
     {
@@ -91,6 +92,18 @@ namespace PELRILOR.Client.Forms
       this.toolStripPanel1.PerformLayout();
       this.toolStripButton_expenses.PerformClick();
       this.MainWindow_RebuildStatusStrip();
+
+      // The rates provider that the settings name, among those beside the program. Its rates come
+      // from the web, so they are shown off the UI thread.
+      foreach(KeyValuePair<Type,CurrencyRatesProviderAttribute> provider in CurrencyRatesProviders.Find())
+        if(provider.Value.Id==Settings.Default.CurrencyRatesProvider) this._hb_currency_rates_provider=(ICurrencyRatesProvider)Activator.CreateInstance(provider.Key);
+      if(this._hb_currency_rates_provider!=null)
+      {
+        String[] currencies=Settings.Default.ShowCurrencies.Split(new Char[] {';'},StringSplitOptions.RemoveEmptyEntries);
+        new Thread(()=>this._ShowCurrenciesRates(currencies)) {IsBackground=true}.Start();
+      }
+      this._CheckUpdate(false);
+      new Thread(this._AddProductCounterRecord) {IsBackground=true}.Start();
     }
 
     private void _AddSection(ToolStripButton button,HbControl control)

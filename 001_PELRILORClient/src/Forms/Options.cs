@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
+using PELRILOR.Client.Common;
+using PELRILOR.Client.Common.Currency;
 using PELRILOR.Client.Properties;
 
 namespace PELRILOR.Client.Forms
@@ -25,9 +27,12 @@ namespace PELRILOR.Client.Forms
     public Options()
     {
       InitializeComponent();
-      // The provider in use is one of the choices, and the chosen one.
-      this.providerComboBox.Items.Add(Settings.Default.CurrencyRatesProvider);
-      this.providerComboBox.SelectedIndex=0;
+      // The providers beside the program, by their description; the one in use is chosen.
+      foreach(CurrencyRatesProviderAttribute provider in CurrencyRatesProviders.Find().Values)
+      {
+        this.providerComboBox.Items.Add(provider);
+        if(provider.Id==Settings.Default.CurrencyRatesProvider) this.providerComboBox.SelectedItem=provider;
+      }
       this.currenciesTextBox.Text=Settings.Default.ShowCurrencies;
       this.userTextBox.Text=Settings.Default.LastUserName;
     }
@@ -44,7 +49,9 @@ namespace PELRILOR.Client.Forms
 
     private void okButton_Click(object sender,EventArgs e)
     {
-      Settings.Default.CurrencyRatesProvider=this.providerComboBox.Text.Trim();
+      // With none chosen (the one in use is not found) the setting stays.
+      if(this.providerComboBox.SelectedItem!=null)
+        Settings.Default.CurrencyRatesProvider=((CurrencyRatesProviderAttribute)this.providerComboBox.SelectedItem).Id;
       Settings.Default.ShowCurrencies=NormalizeCurrencies(this.currenciesTextBox.Text);
       Settings.Default.LastUserName=this.userTextBox.Text.Trim();
       Settings.Default.Save();
@@ -71,6 +78,8 @@ namespace PELRILOR.Client.Forms
       //
       // providerComboBox
       //
+      this.providerComboBox.DisplayMember="Describtion";
+      this.providerComboBox.DropDownStyle=ComboBoxStyle.DropDownList;
       this.providerComboBox.Location=new Point(150,12);
       this.providerComboBox.Name="providerComboBox";
       this.providerComboBox.Size=new Size(250,21);
