@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using PELRILOR.Client.Common;
+using PELRILOR.Client.Controls.Inside;
 using PELRILOR.ServerSideComponents;
 using PELRILOR.ServerSideComponents.Connection;
 
@@ -14,7 +15,8 @@ namespace PELRILOR.Client.Controls
   /// <summary>
   /// The view of one bookkeeping section (expenses, profits, currency, deposits, liabilities): the
   /// component's listing for the whole period (IHBExpenses[null, null] and its siblings) in a grid,
-  /// with a refresh button on the view's toolbar and in its menu.
+  /// with a refresh button on the view's toolbar and in its menu; the expenses view adds and edits
+  /// entries too.
   /// </summary>
   internal class OperationsControl: HbControl
   {
@@ -51,10 +53,15 @@ namespace PELRILOR.Client.Controls
     #region Разделы
     public static OperationsControl CreateExpenses(IHBConnection connection)
     {
-      return new OperationsControl(connection,"Расходы",delegate(IHBConnection c)
+      OperationsControl control=new OperationsControl(connection,"Расходы",delegate(IHBConnection c)
       {
         using(IHBExpenses expenses=c.CreateExpenses()) return ToTable(expenses[null,null]);
       });
+      // Only the expenses section enters its operations here, through AddExpense.
+      control.Toolbar.Items.Insert(0,new ToolStripButton("Добавить",null,control.addExpense_Click,"_add_button"));
+      control.Toolbar.Items.Insert(1,new ToolStripButton("Изменить",null,control.editExpense_Click,"_edit_button"));
+      control.Toolbar.Size=control.Toolbar.GetPreferredSize(Size.Empty);
+      return control;
     }
 
     public static OperationsControl CreateProfits(IHBConnection connection)
@@ -156,6 +163,27 @@ namespace PELRILOR.Client.Controls
     private void refresh_Click(object sender,EventArgs e)
     {
       this.RefreshData();
+    }
+
+    // Entries made with "Еще" are shown at once.
+    private void addExpense_Click(object sender,EventArgs e)
+    {
+      using(AddExpense dialog=new AddExpense(this._hb_connect))
+      {
+        dialog.RowAdded+=delegate { this.RefreshData(); };
+        dialog.ShowDialog(this);
+      }
+    }
+
+    private void editExpense_Click(object sender,EventArgs e)
+    {
+      if(this._grid.CurrentRow==null) return;
+      DataRowView row=(DataRowView)this._grid.CurrentRow.DataBoundItem;
+      using(AddExpense dialog=new AddExpense(this._hb_connect,Convert.ToInt32(row["log_id"]),(DateTime)row["date_"],(String)row["expense_type"],
+        (String)row["expense_name"],Convert.ToDouble(row["expense_count"]),Convert.ToDouble(row["expense_sum"]),(String)row["currency"]))
+      {
+        if(dialog.ShowDialog(this)==DialogResult.OK) this.RefreshData();
+      }
     }
 
     private void InitializeComponent()

@@ -38,24 +38,15 @@ namespace PELRILOR.Client.Data
          get { return tableExpenses_names; }
       }
 
-      public override DataSet Clone()
-      {
-         // The constructor already builds the schema; only the settings of the base are copied.
-         HbDataSet clone = new HbDataSet();
-         clone.SchemaSerializationMode = SchemaSerializationMode;
-         return clone;
-      }
-
       // Таблица видов расходов
       internal sealed class Expenses_typesDataTable : DataTable
       {
          private DataColumn columntype_id;
-         private DataColumn columndescribe;
 
          public Expenses_typesDataTable() : base("Expenses_types")
          {
             columntype_id = Columns.Add("type_id", typeof(string));
-            columndescribe = Columns.Add("describe", typeof(string));
+            Columns.Add("describe", typeof(string));
             columntype_id.AllowDBNull = false;
             columntype_id.Unique = true;
             PrimaryKey = new DataColumn[] { columntype_id };
@@ -64,16 +55,6 @@ namespace PELRILOR.Client.Data
          public DataColumn type_idColumn
          {
             get { return columntype_id; }
-         }
-
-         public DataColumn describeColumn
-         {
-            get { return columndescribe; }
-         }
-
-         public Expenses_typesRow this[int index]
-         {
-            get { return (Expenses_typesRow)Rows[index]; }
          }
 
          public Expenses_typesRow AddExpenses_typesRow(string type_id, string describe)
@@ -88,11 +69,6 @@ namespace PELRILOR.Client.Data
          public Expenses_typesRow FindBytype_id(string type_id)
          {
             return (Expenses_typesRow)Rows.Find(type_id);
-         }
-
-         protected override DataTable CreateInstance()
-         {
-            return new Expenses_typesDataTable();
          }
 
          protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
@@ -111,36 +87,20 @@ namespace PELRILOR.Client.Data
       {
          private DataColumn columnname_id;
          private DataColumn columntype_id;
-         private DataColumn columndescribe;
 
          public Expenses_namesDataTable() : base("Expenses_names")
          {
             columnname_id = Columns.Add("name_id", typeof(string));
             columntype_id = Columns.Add("type_id", typeof(string));
-            columndescribe = Columns.Add("describe", typeof(string));
+            Columns.Add("describe", typeof(string));
             columnname_id.AllowDBNull = false;
             columnname_id.Unique = true;
             PrimaryKey = new DataColumn[] { columnname_id };
          }
 
-         public DataColumn name_idColumn
-         {
-            get { return columnname_id; }
-         }
-
          public DataColumn type_idColumn
          {
             get { return columntype_id; }
-         }
-
-         public DataColumn describeColumn
-         {
-            get { return columndescribe; }
-         }
-
-         public Expenses_namesRow this[int index]
-         {
-            get { return (Expenses_namesRow)Rows[index]; }
          }
 
          /// <summary>
@@ -153,16 +113,6 @@ namespace PELRILOR.Client.Data
             row.ItemArray = new object[] { name_id, parentExpenses_typesRow == null ? (object)DBNull.Value : parentExpenses_typesRow.type_id, describe };
             Rows.Add(row);
             return row;
-         }
-
-         public Expenses_namesRow FindByname_id(string name_id)
-         {
-            return (Expenses_namesRow)Rows.Find(name_id);
-         }
-
-         protected override DataTable CreateInstance()
-         {
-            return new Expenses_namesDataTable();
          }
 
          protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
@@ -185,13 +135,11 @@ namespace PELRILOR.Client.Data
          public string type_id
          {
             get { return (string)this["type_id"]; }
-            set { this["type_id"] = value; }
          }
 
          public string describe
          {
             get { return this.IsNull("describe") ? string.Empty : (string)this["describe"]; }
-            set { this["describe"] = value; }
          }
       }
 
@@ -204,19 +152,16 @@ namespace PELRILOR.Client.Data
          public string name_id
          {
             get { return (string)this["name_id"]; }
-            set { this["name_id"] = value; }
          }
 
          public string type_id
          {
             get { return this.IsNull("type_id") ? null : (string)this["type_id"]; }
-            set { this["type_id"] = value; }
          }
 
          public string describe
          {
             get { return this.IsNull("describe") ? string.Empty : (string)this["describe"]; }
-            set { this["describe"] = value; }
          }
 
          // Вид расходов, к которому относится наименование

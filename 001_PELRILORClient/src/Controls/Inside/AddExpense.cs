@@ -69,6 +69,8 @@ namespace PELRILOR.Client.Controls.Inside
          Tag = logId;
 
          dateTimePicker1.Value = date;
+         // Mono fills the bound lists only when the form has a binding context, as a shown form does.
+         BindingContext = new BindingContext();
          // The type is set before the name because the name list is bound through the type
          // relation and only holds names of the current type. FindString matches by prefix and
          // returns -1 when nothing matches, which leaves the box with no selection.
@@ -104,6 +106,9 @@ namespace PELRILOR.Client.Controls.Inside
                foreach (IDataRecord dataRecord in expenses.ExpensesNames)
                   hbDataSet.Expenses_names.AddExpenses_namesRow((string)dataRecord["name_"], hbDataSet.Expenses_types.FindBytype_id((string)dataRecord["type_"]), (string)dataRecord["describe_"]);
             }                              
+            // Mono reports no change of the current type when the list goes from empty to its
+            // first row, so the name list bound through the relation is read again here.
+            expensestypesBindingSource.ResetBindings(true);
          }
          catch (DbException dbEx)
          {
@@ -488,7 +493,6 @@ namespace PELRILOR.Client.Controls.Inside
          this.expensestypesBindingSource.AllowNew = false;
          this.expensestypesBindingSource.DataMember = "Expenses_types";
          this.expensestypesBindingSource.DataSource = this.hbDataSet;
-         this.expensestypesBindingSource.Sort = "describe";
          // 
          // hbDataSet
          // 
@@ -514,7 +518,6 @@ namespace PELRILOR.Client.Controls.Inside
          // 
          // fKExpensestypesExpensesnamesBindingSource
          // 
-         this.fKExpensestypesExpensesnamesBindingSource.DataMember = "FK_Expenses_types_Expenses_names";
          this.fKExpensestypesExpensesnamesBindingSource.DataSource = this.expensestypesBindingSource;
          // 
          // label2
@@ -708,6 +711,9 @@ namespace PELRILOR.Client.Controls.Inside
          this.contextMenuStrip1.ResumeLayout(false);
          ((ISupportInitialize)this.expensestypesBindingSource).EndInit();
          ((ISupportInitialize)this.hbDataSet).EndInit();
+         // After the data set's EndInit: before it Mono has no list to sort and drops the relation.
+         this.expensestypesBindingSource.Sort = "describe";
+         this.fKExpensestypesExpensesnamesBindingSource.DataMember = "FK_Expenses_types_Expenses_names";
          ((ISupportInitialize)this.fKExpensestypesExpensesnamesBindingSource).EndInit();
          this.ResumeLayout(false);
          this.PerformLayout();

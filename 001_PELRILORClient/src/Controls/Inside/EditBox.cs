@@ -20,11 +20,6 @@ namespace PELRILOR.Client.Controls.Inside
          Text = caption;
       }
 
-      public EditBox(string caption, string value) : this(caption)
-      {
-         valueTextBox.Text = value;
-      }
-
       public string Value
       {
          get { return valueTextBox.Text.Trim(); }

@@ -35,14 +35,7 @@ namespace PELRILOR.Client.Controls.Inside
          FillItems();
       }
 
-      /// <summary>
-      /// The indexes in the combo box of the items listed, in the list's order.
-      /// </summary>
-      public int[] FoundIndexes
-      {
-         get { return _found.ToArray(); }
-      }
-
+      // Индексы найденных элементов в комбобоксе, в порядке списка
       private readonly List<int> _found = new List<int>();
 
       // Заполняет список найденных элементов

@@ -44,19 +44,6 @@ namespace PELRILOR.Client.Controls.Inside
          set { findTextBox.Text = value; }
       }
 
-      /// <summary>
-      /// What the list shows, in its order.
-      /// </summary>
-      public string[] Found
-      {
-         get
-         {
-            string[] items = new string[namesListBox.Items.Count];
-            namesListBox.Items.CopyTo(items, 0);
-            return items;
-         }
-      }
-
       private HbDataSet.Expenses_namesRow Selected
       {
          get { return namesListBox.SelectedIndex < 0 ? null : _found[namesListBox.SelectedIndex]; }
