@@ -158,9 +158,9 @@ namespace PELRILOR.Tests
             SignIn("ADMIN", "admin");
             Open("Пользователи");
             Assert.Contains("ADMIN", Listed);
-            Answer<CreateUser>(dialog =>
+            Answer<Login>(dialog =>
             {
-                Type(dialog, "nameTextBox", "ivan");
+                Type(dialog, "userTextBox", "ivan");
                 Type(dialog, "passwordTextBox", "1");
                 Click(dialog, "okButton");
             });

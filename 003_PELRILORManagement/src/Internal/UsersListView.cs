@@ -136,7 +136,7 @@ namespace PELRILOR.Management.Internal
 
 		private void _CreateUser()
 		{
-			CreateUser ui = new CreateUser();
+			Login ui = new Login("Новый пользователь");
 
 			if (this.SnapIn.Console.ShowDialog(ui) == System.Windows.Forms.DialogResult.OK)
 			{
@@ -144,7 +144,7 @@ namespace PELRILOR.Management.Internal
 				{
 					using (IHBUserCollection users = _connection.CreateHBUserCollection())
 					{
-						users.AddUser(ui.UserName, ui.Password);
+						users.AddUser(ui.User, ui.Password);
 						this._Refresh();
 					}
 				}
