@@ -3,6 +3,7 @@ using System.Collections;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.InteropServices;
 using PELRILOR.ServerSideComponents;
 using PELRILOR.ServerSideComponents.Connection;
 using Xunit;
@@ -104,13 +105,14 @@ namespace PELRILOR.Tests
                 IHBDeposits deposits = connection.CreateDeposits();
                 deposits.AddDepositName("Вклад");
                 int id = deposits.AddOperation(A, "Вклад", DepositOperation.Increase, 500, "Рубль");
-                deposits.AddOperation(B, "Вклад", DepositOperation.Decrease, 100, "Рубль");
+                int decrease = deposits.AddOperation(B, "Вклад", DepositOperation.Decrease, 100, "Рубль");
                 Assert.Equal(new[] { "2023-05-03 DEC Вклад 100 Рубль", "2023-02-10 INC Вклад 500 Рубль" },
                     Rows(deposits[null, null], "date_", "operation", "deposit_name", "sum_", "currecy_name"));
                 deposits.RemoveOperation(id);
                 Assert.Equal(new[] { "DEC" }, Rows(deposits, "operation"));
                 deposits.EditDepositName("Вклад", "Депозит");
                 Assert.Equal(new[] { "3.1 Депозит" }, Rows(deposits.DepositsNames, "deposit_id", "deposit_name"));
+                deposits.RemoveOperation(decrease);
                 deposits.RemoveDepositName("Депозит");
                 Assert.Empty(Rows(deposits.DepositsNames));
             }
@@ -127,7 +129,7 @@ namespace PELRILOR.Tests
                 decimal debt = liabilities.Add(LiabilityOperation.Debt, A, "Иван", 300, "Рубль");
                 liabilities.Repayment(LiabilityOperation.Debt, B, "Иван", 100, "Рубль");
                 decimal credit = liabilities.Add(LiabilityOperation.Credit, A, "Банк", 5000, "Рубль");
-                liabilities.Repayment(LiabilityOperation.Credit, C, "Банк", 1000, "Рубль");
+                decimal repayment = liabilities.Repayment(LiabilityOperation.Credit, C, "Банк", 1000, "Рубль");
                 liabilities.Edit(LiabilityOperation.Debt, debt, A, "Иван", 350, "Рубль");
                 string[] columns = { "date_", "operation", "contractor_name", "sum_", "currency_name" };
                 Assert.Equal(new[] { "2024-11-20 CREDIT_REPAYMENT Банк 1000 Рубль", "2023-05-03 DEBT_REPAYMENT Иван 100 Рубль",
@@ -136,8 +138,45 @@ namespace PELRILOR.Tests
                 Assert.Equal(3, Rows(liabilities).Length);
                 liabilities.EditContractor(LiabilityOperation.Credit, "Банк", "Кредит");
                 Assert.Equal(new[] { "7.1 Кредит" }, Rows(liabilities.GetContractor(LiabilityOperation.Credit), "contractor_id", "contractor_name"));
+                liabilities.Remove(LiabilityOperation.Credit, repayment);
                 liabilities.RemoveContractor(LiabilityOperation.Credit, "Кредит");
                 Assert.Empty(Rows(liabilities.GetContractor(LiabilityOperation.Credit)));
+            }
+        }
+
+        [Fact]
+        public void AnAccountThatPostingsOrInterestUseIsNotRemoved()
+        {
+            using (HBConnection connection = TestDatabase.Connect())
+            {
+                IHBExpenses expenses = connection.CreateExpenses();
+                IHBProfits profits = connection.CreateProfits();
+                IHBCurrency currency = connection.CreateCurrency();
+                IHBDeposits deposits = connection.CreateDeposits();
+                IHBLiabilities liabilities = connection.CreateLiabilities();
+                expenses.AddExpensesType("Еда");
+                expenses.AddExpensesName("Хлеб", "Еда");
+                currency.AddCurrencyName("Доллар");
+                profits.AddProfitName("Зарплата");
+                deposits.AddDepositName("Вклад");
+                liabilities.AddContractor(LiabilityOperation.Debt, "Иван");
+                expenses.Add(A, "Еда", "Хлеб", 5, 1, "Рубль");
+                profits.Add(A, "Зарплата", 100, "Рубль");
+                deposits.AddOperation(A, "Вклад", DepositOperation.Percent, 7, "Доллар");
+                liabilities.Add(LiabilityOperation.Debt, A, "Иван", 30, "Рубль");
+                string[] remainder = Remainder(currency);
+                Assert.ThrowsAny<ExternalException>(() => expenses.RemoveExpensesName("Хлеб"));
+                Assert.ThrowsAny<ExternalException>(() => expenses.RemoveExpensesType("Еда"));
+                Assert.ThrowsAny<ExternalException>(() => profits.RemoveProfitName("Зарплата"));
+                Assert.ThrowsAny<ExternalException>(() => currency.RemoveCurrencyName("Доллар"));
+                Assert.ThrowsAny<ExternalException>(() => deposits.RemoveDepositName("Вклад"));
+                Assert.ThrowsAny<ExternalException>(() => liabilities.RemoveContractor(LiabilityOperation.Debt, "Иван"));
+                Assert.Equal(new[] { "Хлеб Еда" }, Rows(expenses.ExpensesNames, "describe_", "type_describe_"));
+                Assert.Equal(new[] { "Зарплата" }, Rows(profits.ProfitsNames, "profit_name"));
+                Assert.Equal(new[] { "Доллар" }, Rows(currency.CurrencyNames, "currency_name").Skip(1));
+                Assert.Equal(new[] { "Вклад" }, Rows(deposits.DepositsNames, "deposit_name"));
+                Assert.Equal(new[] { "Иван" }, Rows(liabilities.GetContractor(LiabilityOperation.Debt), "contractor_name"));
+                Assert.Equal(remainder, Remainder(currency));
             }
         }
 

@@ -260,6 +260,8 @@ namespace PELRILOR.Tests
                         Find<Button>(dlg, "okButton").PerformClick();
                     });
                     ((ToolStripMenuItem)MenuItem(window, "changePasswordToolStripMenuItem")).PerformClick();
+                    Section(window, "toolStripButton_profits").PerformClick();
+                    Assert.IsType<OperationsControl>(Shown(window));
                     Assert.Equal(new[] { "Пароль изменен" }, dialogs.Messages);
                     window.Close();
 
@@ -350,12 +352,15 @@ namespace PELRILOR.Tests
                     Assert.Equal("Расходы", root.Text);
 
                     root.Expand();
-                    TreeNode type = Assert.Single(root.Nodes.Cast<TreeNode>());
+                    TreeNode currency = Assert.Single(root.Nodes.Cast<TreeNode>());
+                    Assert.StartsWith("Рубль:", currency.Text);
+                    currency.Expand();
+                    TreeNode type = Assert.Single(currency.Nodes.Cast<TreeNode>());
                     Assert.StartsWith("Продукты:", type.Text);
                     type.Expand();
                     TreeNode name = Assert.Single(type.Nodes.Cast<TreeNode>());
                     Assert.StartsWith("Хлеб:", name.Text);
-                    Assert.Equal("Продукты/Хлеб", ReportsControl.GetNodePath(name));
+                    Assert.Equal("Рубль/Продукты/Хлеб", ReportsControl.GetNodePath(name));
                     Assert.Empty(dialogs.Messages);
                     window.Close();
                 }

@@ -126,21 +126,26 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void ExpensesReportGivesTypesNamesAndDaysWithTheirTotals()
+        public void ExpensesReportGivesCurrenciesTypesNamesAndDaysWithTheirTotals()
         {
             using (HBConnection connection = Filled())
             {
-                Assert.Equal(Sorted(new[] { "Еда: 140", "Еда/Молоко: 80", "Еда/Молоко/" + D(B) + ": 80", "Еда/Хлеб: 60", "Еда/Хлеб/" + D(A) + ": 60",
-                    "Дом: 10", "Дом/Свет: 10", "Дом/Свет/" + D(C) + ": 10" }), Tree(connection.CreateExpenses()));
+                connection.CreateExpenses().Add(C, "Еда", "Хлеб", 5, 1, "Доллар");
+                Assert.Equal(Sorted(new[] { "Рубль: 140", "Рубль/Еда: 140", "Рубль/Еда/Молоко: 80", "Рубль/Еда/Молоко/" + D(B) + ": 80",
+                    "Рубль/Еда/Хлеб: 60", "Рубль/Еда/Хлеб/" + D(A) + ": 60", "Доллар: 15", "Доллар/Еда: 5", "Доллар/Еда/Хлеб: 5",
+                    "Доллар/Еда/Хлеб/" + D(C) + ": 5", "Доллар/Дом: 10", "Доллар/Дом/Свет: 10", "Доллар/Дом/Свет/" + D(C) + ": 10" }),
+                    Tree(connection.CreateExpenses()));
             }
         }
 
         [Fact]
-        public void ProfitsReportGivesNamesAndDaysWithTheirTotals()
+        public void ProfitsReportGivesCurrenciesNamesAndDaysWithTheirTotals()
         {
             using (HBConnection connection = Filled())
             {
-                Assert.Equal(Sorted(new[] { "Зарплата: 1200", "Зарплата/" + D(A) + ": 1000", "Зарплата/" + D(C) + ": 200" }),
+                connection.CreateProfits().Add(C, "Зарплата", 5, "Доллар");
+                Assert.Equal(Sorted(new[] { "Рубль: 1200", "Рубль/Зарплата: 1200", "Рубль/Зарплата/" + D(A) + ": 1000",
+                    "Рубль/Зарплата/" + D(C) + ": 200", "Доллар: 5", "Доллар/Зарплата: 5", "Доллар/Зарплата/" + D(C) + ": 5" }),
                     Tree(connection.CreateProfits()));
             }
         }
@@ -260,7 +265,7 @@ namespace PELRILOR.Tests
         {
             using (HBConnection connection = Filled())
             {
-                Assert.Equal(new[] { "Дом: 10", "Еда: 80" }, Sorted(((IHBReportProvider)connection.CreateExpenses()).GetReporter(B, C).GetReportNodes("")));
+                Assert.Equal(new[] { "Доллар: 10", "Рубль: 80" }, Sorted(((IHBReportProvider)connection.CreateExpenses()).GetReporter(B, C).GetReportNodes("")));
                 IHBReporter deposits = ((IHBReportProvider)connection.CreateDeposits()).GetReporter(C, null);
                 Assert.Empty(deposits.GetReportNodes("Перечислено на депозиты"));
                 Assert.Equal(new[] { "Рубль: 407" }, deposits.GetReportNodes("Остаток"));

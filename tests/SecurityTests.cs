@@ -52,6 +52,7 @@ namespace PELRILOR.Tests
             Assert.Equal("HB 2.0", connection.ServerVersion);
             Assert.Throws<HBException>(() => connection.ChangePassword("wrong", "new"));
             connection.ChangePassword("admin", "new");
+            connection.CreateExpenses().Dispose();
             connection.Dispose();
             Assert.Throws<HBException>(() => SignIn("ADMIN", "admin"));
             SignIn("ADMIN", "new").Close();

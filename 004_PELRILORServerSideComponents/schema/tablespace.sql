@@ -18,16 +18,16 @@ CREATE TABLE accounts (
 CREATE TABLE transactions_log (
     log_id INTEGER PRIMARY KEY AUTOINCREMENT,
     date_ DATETIME NOT NULL,
-    debit TEXT(50) NOT NULL COLLATE NOCASE,
-    credit TEXT(50) NOT NULL COLLATE NOCASE,
+    debit TEXT(50) NOT NULL COLLATE NOCASE REFERENCES accounts (name_),
+    credit TEXT(50) NOT NULL COLLATE NOCASE REFERENCES accounts (name_),
     sum_ DOUBLE,
     count_ DOUBLE
 );
 
 CREATE TABLE profits_of_deposits (
     log_id INTEGER PRIMARY KEY AUTOINCREMENT,
-    deposit_id TEXT(50) NOT NULL COLLATE NOCASE,
-    currency_id TEXT(50) NOT NULL COLLATE NOCASE,
+    deposit_id TEXT(50) NOT NULL COLLATE NOCASE REFERENCES accounts (name_),
+    currency_id TEXT(50) NOT NULL COLLATE NOCASE REFERENCES accounts (name_),
     date_ DATETIME NOT NULL,
     sum_ DOUBLE
 );

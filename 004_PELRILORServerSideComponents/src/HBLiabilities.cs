@@ -382,8 +382,8 @@ namespace PELRILOR.ServerSideComponents
         {
             using (OleDbCommand _cmd = _connect.CreateCommand())
             {
-                // Removes every contractor of this type with this description; transactions that
-                // reference the deleted account are not touched here.
+                // Removes every contractor of this type with this description; the database refuses
+                // it while transactions reference the account.
                 _cmd.CommandText = string.Format(@"
                     DELETE FROM accounts
                     WHERE

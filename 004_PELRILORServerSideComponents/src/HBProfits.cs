@@ -217,8 +217,8 @@ namespace PELRILOR.ServerSideComponents
 
                 cmd.Parameters.AddWithValue("?", name);
 
-                // Only the category row is deleted; transactions that still reference its code are
-                // left for the database to accept or reject.
+                // Only the category row is deleted; the database refuses it while transactions
+                // still reference its code.
                 if (Convert.ToInt32(cmd.ExecuteNonQuery()) == 0)
                 {
                     throw new HBException("Не удалось удалить наименование дохода");

@@ -227,6 +227,7 @@ namespace PELRILOR.ServerSideComponents.Connection
             {
                 hb_users.ChangePassw(_user_name, oldPassw, newPassw);
             }
+            _passw_hash = HBUser.GetPasswHash(newPassw);
         }
         #endregion
         #region IHBAdvanced

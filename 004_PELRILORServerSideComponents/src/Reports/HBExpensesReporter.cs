@@ -22,7 +22,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 
 		// Проводки по расходам: валюта ('1' или '2.*') в дебете, наименование расхода
 		// ('20.x.y') в кредите; type_id - код вида расхода ('20.x'). {0} - условие отбора.
-		private const string _query = @"SELECT {0} FROM (((SELECT date_, credit, LEFT(credit, InStr(InStr(credit, '.') + 1, credit, '.') - 1) AS type_id, sum_ FROM transactions_log WHERE (debit = '1') AND (credit LIKE '20.%') OR (debit LIKE '2.%') AND (credit LIKE '20.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.type_id = accounts.name_) INNER JOIN accounts accounts_1 ON derivedtbl_1.credit = accounts_1.name_) WHERE 1=1 {1} {2}{3}{4}{5} GROUP BY {6}";
+		private const string _query = @"SELECT {0} FROM ((((SELECT date_, debit, credit, LEFT(credit, InStr(InStr(credit, '.') + 1, credit, '.') - 1) AS type_id, sum_ FROM transactions_log WHERE (debit = '1') AND (credit LIKE '20.%') OR (debit LIKE '2.%') AND (credit LIKE '20.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.type_id = accounts.name_) INNER JOIN accounts accounts_1 ON derivedtbl_1.credit = accounts_1.name_) INNER JOIN accounts accounts_2 ON derivedtbl_1.debit = accounts_2.name_) WHERE 1=1 {1} {2}{3}{4}{5} GROUP BY {6}";
 
 		// Объект соединения с поставщиком данных
 		private OleDbConnection _connection;
@@ -71,8 +71,9 @@ namespace PELRILOR.ServerSideComponents.Reports
 		#region Перекрытые методы HBReporterBase
 
 		/// <summary>
-		/// Depth 0 gives the expense types, depth 1 (type) the names of that type, depth 2 (type,
-		/// name) the dates. Each node is "text: sum"; a path segment is the bare text before ": ".
+		/// Depth 0 gives the currencies, depth 1 (currency) the expense types, depth 2 (currency,
+		/// type) the names of that type, depth 3 (currency, type, name) the dates; every sum is in
+		/// that one currency. Each node is "text: sum"; a path segment is the bare text before ": ".
 		/// </summary>
 		protected override string[] GetReportNodesCore(string[] path)
 		{
@@ -81,13 +82,16 @@ namespace PELRILOR.ServerSideComponents.Reports
 				switch (path.Length)
 				{
 					case 0:
-						return _GetReportNodes("accounts.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", string.Empty, "accounts.describe_");
+						return _GetReportNodes("accounts_2.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", string.Empty, "accounts_2.describe_");
 
 					case 1:
-						return _GetReportNodes("accounts_1.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts.describe_ = ?)", "accounts_1.describe_", path[0]);
+						return _GetReportNodes("accounts.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts_2.describe_ = ?)", "accounts.describe_", path[0]);
 
 					case 2:
-						return _GetReportNodes("derivedtbl_1.date_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts.describe_ = ?) AND (accounts_1.describe_ = ?)", "derivedtbl_1.date_", path[0], path[1]);
+						return _GetReportNodes("accounts_1.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts_2.describe_ = ?) AND (accounts.describe_ = ?)", "accounts_1.describe_", path[0], path[1]);
+
+					case 3:
+						return _GetReportNodes("derivedtbl_1.date_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts_2.describe_ = ?) AND (accounts.describe_ = ?) AND (accounts_1.describe_ = ?)", "derivedtbl_1.date_", path[0], path[1], path[2]);
 
 					default:
 						return new string[0];

@@ -22,7 +22,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 
 		// Проводки по доходам: наименование дохода ('30.x') в дебете, валюта ('1' или '2.*')
 		// в кредите.
-		private const string _query = @"SELECT {0} FROM ((SELECT date_, debit, sum_ FROM transactions_log WHERE (debit LIKE '30.%') AND (credit = '1') OR (debit LIKE '30.%') AND (credit LIKE '2.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) WHERE 1=1 {1} {2}{3}{4}{5} GROUP BY {6}";
+		private const string _query = @"SELECT {0} FROM (((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '30.%') AND (credit = '1') OR (debit LIKE '30.%') AND (credit LIKE '2.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) INNER JOIN accounts accounts_2 ON derivedtbl_1.credit = accounts_2.name_) WHERE 1=1 {1} {2}{3}{4}{5} GROUP BY {6}";
 
 		// Объект соединения с поставщиком данных
 		private OleDbConnection _connection;
@@ -71,8 +71,9 @@ namespace PELRILOR.ServerSideComponents.Reports
 		#region Перекрытые методы HBReporterBase
 
 		/// <summary>
-		/// Depth 0 gives the profit names, depth 1 (name) the dates. Each node is "text: sum"; a
-		/// path segment is the bare text before ": ".
+		/// Depth 0 gives the currencies, depth 1 (currency) the profit names, depth 2 (currency,
+		/// name) the dates; every sum is in that one currency. Each node is "text: sum"; a path
+		/// segment is the bare text before ": ".
 		/// </summary>
 		protected override string[] GetReportNodesCore(string[] path)
 		{
@@ -81,10 +82,13 @@ namespace PELRILOR.ServerSideComponents.Reports
 				switch (path.Length)
 				{
 					case 0:
-						return _GetReportNodes("accounts.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", string.Empty, "accounts.describe_");
+						return _GetReportNodes("accounts_2.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", string.Empty, "accounts_2.describe_");
 
 					case 1:
-						return _GetReportNodes("derivedtbl_1.date_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts.describe_ = ?)", "derivedtbl_1.date_", path[0]);
+						return _GetReportNodes("accounts.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts_2.describe_ = ?)", "accounts.describe_", path[0]);
+
+					case 2:
+						return _GetReportNodes("derivedtbl_1.date_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts_2.describe_ = ?) AND (accounts.describe_ = ?)", "derivedtbl_1.date_", path[0], path[1]);
 
 					default:
 						return new string[0];
