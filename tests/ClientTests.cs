@@ -176,6 +176,12 @@ namespace PELRILOR.Tests
         public void C2_EachSectionButtonShowsItsViewAndJoinsItsToolbar()
         {
             TestDatabase.Setup();
+            using (HBConnection other = Other())
+            using (IHBLiabilities liabilities = other.CreateLiabilities())
+            {
+                liabilities.AddContractor(LiabilityOperation.Debt, "Иван");
+                liabilities.Add(LiabilityOperation.Debt, DateTime.Today, "Иван", 300, "Рубль");
+            }
             OnUiThread(() =>
             {
                 using (Dialogs dialogs = new Dialogs())
@@ -193,6 +199,13 @@ namespace PELRILOR.Tests
                         Assert.Same(button.Tag, view);
                         Assert.True(button.Checked);
                         Assert.Contains(view.Toolbar, panel.Controls.Cast<Control>());
+                        // The toolbar lies within the panel, above the view.
+                        Assert.True(panel.Top + view.Toolbar.Bottom <= view.Parent.Top, name);
+                        view.Toolbar.Items["_refresh_button"].PerformClick();
+                        if (view is OperationsControl)
+                        {
+                            Assert.DoesNotContain(((OperationsControl)view).Grid.Columns.Cast<DataGridViewColumn>(), c => c.HeaderText == c.DataPropertyName);
+                        }
                         views.Add(view);
                     }
                     Assert.Equal(6, views.Distinct().Count());
@@ -232,7 +245,9 @@ namespace PELRILOR.Tests
                     // The currency section's refresh reads the listing and the balances again.
                     Section(window, "currentyToolStripButton").PerformClick();
                     OperationsControl view = (OperationsControl)Shown(window);
-                    view.Toolbar.Items["_refresh_button"].PerformClick();
+                    // F5, as the window receives it from the focused grid.
+                    Message key = Message.Create(view.Grid.Handle, 0x100, (IntPtr)Keys.F5, IntPtr.Zero);
+                    Assert.True(view.Grid.PreProcessMessage(ref key));
 
                     string balances = Balances(window);
                     // One "sum currency;" a currency, in the order of the server's list (by name).

@@ -11,7 +11,7 @@ namespace PELRILOR.Client
 {
 	static class Program
 	{
-        internal const string DispatcherUrl = "http://www.hb-dispatcher.example/code/Dispatcher.php";
+        internal const string DispatcherUrl = "http://www.velvavel.example/code/Dispatcher.php";
 		#region Внутренние переменные
         private static Version _installedVersion;
 		#endregion

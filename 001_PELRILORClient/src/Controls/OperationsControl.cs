@@ -32,7 +32,7 @@ namespace PELRILOR.Client.Controls
       {"expense_sum","Сумма"},{"expense_count","Количество"},{"currency","Валюта"},{"sum_","Сумма"},
       {"currency_name","Валюта"},{"currecy_name","Валюта"},{"source_sum_","Сумма источника"},
       {"source_currency_name","Валюта источника"},{"operation","Операция"},{"deposit_name","Депозит"},
-      {"profit_name","Наименование"},{"contractor","Контрагент"},{"value_","Сумма"},
+      {"profit_name","Наименование"},{"contractor_name","Контрагент"},
     };
 
     protected readonly IHBConnection _hb_connect;
@@ -252,6 +252,9 @@ namespace PELRILOR.Client.Controls
       // OperationsControl
       //
       this.Controls.Add(this._grid);
+      // The merged items stay owned by the hidden menu strip, and Mono ties their shortcuts to the
+      // window that holds it.
+      this.Controls.Add(this.Menu);
       this.Name="OperationsControl";
       this.Size=new Size(600,300);
       ((System.ComponentModel.ISupportInitialize)this._grid).EndInit();

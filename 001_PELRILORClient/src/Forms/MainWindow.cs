@@ -89,6 +89,7 @@ namespace PELRILOR.Client.Forms
       // controlPanel_ControlAdded joins a view's toolbar after the panel's last row. Mono fills
       // the rows of a tool strip panel at its layout only, which has not run yet while the window
       // loads, so it is laid out first.
+      this.toolStripPanel1.AutoSize=false;
       this.toolStripPanel1.PerformLayout();
       this.toolStripButton_expenses.PerformClick();
       this.MainWindow_RebuildStatusStrip();
@@ -420,7 +421,7 @@ namespace PELRILOR.Client.Forms
     {
       try
       {
-        System.Net.HttpWebRequest request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://www.velvavel.example/code/Dispatcher.php");
+        System.Net.HttpWebRequest request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create(Program.DispatcherUrl);
         request.Method="POST";
         request.ContentType="application/x-www-form-urlencoded";
         request.UserAgent=Program.UserAgent;
