@@ -104,11 +104,13 @@ namespace PELRILOR.Tests
             Assert.Contains(database, Listed);
         }
 
-        // M2 properties: grants and revokes go to the server on Apply and on OK.
+        // M2 properties: grants and revokes go to the server on Apply and on OK; each Apply sends
+        // what changed since the one before.
         [Fact]
         public void DatabasePropertiesGrantAndRevokeOnApplyAndOK()
         {
             Users().AddUser("IVAN", "1");
+            Users().AddUser("MARIA", "1");
             Groups().AddGroup("FAMILY");
             Tablespaces().GrantTablespaceToGroup(database, "FAMILY");
             SignIn("ADMIN", "admin");
@@ -118,6 +120,11 @@ namespace PELRILOR.Tests
             AddItems(Page(sheet, "Пользователи"), "IVAN");
             Click(sheet, "Применить");
             Assert.True(Tablespaces().IsAllowedForUser(database, "IVAN"));
+            RemoveItem(Page(sheet, "Пользователи"), "IVAN");
+            AddItems(Page(sheet, "Пользователи"), "MARIA");
+            Click(sheet, "Применить");
+            Assert.False(Tablespaces().IsAllowedForUser(database, "IVAN"));
+            Assert.True(Tablespaces().IsAllowedForUser(database, "MARIA"));
 
             RemoveItem(Page(sheet, "Группы"), "FAMILY");
             Click(sheet, "OK");

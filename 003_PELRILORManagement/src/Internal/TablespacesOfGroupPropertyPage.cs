@@ -22,7 +22,7 @@ namespace PELRILOR.Management.Internal
 		private TablespaceOfEntityPropertyPageControl _control;
 
 		/// <summary>
-		/// Net changes since the page opened: a name is in at most one of these lists, and a toggle
+		/// Net changes since the last Apply: a name is in at most one of these lists, and a toggle
 		/// back cancels its earlier entry.
 		/// </summary>
 		private List<string> _added_items = new List<string>();
@@ -90,6 +90,8 @@ namespace PELRILOR.Management.Internal
 					foreach (string s in _added_items)
 						_tablespaces.GrantTablespaceToGroup(s, _group_name);
 
+					_removed_items.Clear();
+					_added_items.Clear();
 					return true;
 				}
 				catch (ServerSideComponents.HBException e)

@@ -90,6 +90,8 @@ namespace PELRILOR.Management.Internal
                     {
                         _tablespaces.GrantTablespaceToUser(item, _user_name);
                     }
+                    _removed_items.Clear();
+                    _added_items.Clear();
                 }
                 catch (HBException e)
                 {

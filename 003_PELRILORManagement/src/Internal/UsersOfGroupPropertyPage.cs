@@ -92,6 +92,8 @@ namespace PELRILOR.Management.Internal
                     {
                         _groups.GrantGroup(_group_name, item);
                     }
+                    _removed_items.Clear();
+                    _added_items.Clear();
                     return true;
                 }
                 catch (HBException e)
