@@ -21,10 +21,11 @@ namespace PELRILOR.Tests
         readonly Queue<Func<bool>> answers = new Queue<Func<bool>>();
         readonly HBConnection admin;
         readonly string database;
+        readonly string dataDir;
 
         public ConsoleTests()
         {
-            TestDatabase.Setup();
+            dataDir = TestDatabase.Setup();
             admin = new HBConnection();
             admin.Open("ADMIN", "admin");
             database = admin.GetAvailableTablespace()[0];
@@ -73,19 +74,34 @@ namespace PELRILOR.Tests
             }
         }
 
+        // A new data file is made as an empty user database, an existing one is registered as it is.
         [Fact]
         public void CreateAddsTheDatabaseAndDeleteAfterYesRemovesIt()
         {
             SignIn("ADMIN", "admin");
             Open("Базы данных");
-            Answer<CreateTablespace>(dialog =>
+            foreach (string name in new[] { "Дача", "Дом" })
             {
-                Type(dialog, "nameTextBox", "Дача");
-                Type(dialog, "dataFileTextBox", "/tmp/dacha.mdb");
-                Click(dialog, "okButton");
-            });
-            Do("Новая база данных");
-            Assert.Contains("Дача", Listed);
+                Answer<CreateTablespace>(dialog =>
+                {
+                    Type(dialog, "nameTextBox", name);
+                    Type(dialog, "dataFileTextBox", System.IO.Path.Combine(dataDir, "dacha.mdb"));
+                    Click(dialog, "okButton");
+                });
+                Do("Новая база данных");
+                Assert.Contains(name, Listed);
+                Tablespaces().GrantTablespaceToUser(name, "ADMIN");
+                using (HBConnection connection = new HBConnection())
+                {
+                    connection.Open("ADMIN", "admin");
+                    connection.SetWorkTablespace(name);
+                    if (name == "Дача")
+                    {
+                        connection.CreateExpenses().AddExpensesType("Еда");
+                    }
+                    Assert.Single(connection.CreateExpenses().ExpensesTypes.Cast<object>());
+                }
+            }
 
             Select("Дача");
             Answer<Form>(box => box.DialogResult = DialogResult.Yes);

@@ -2,7 +2,6 @@ using System;
 using System.Data.OleDb;
 using System.IO;
 using Microsoft.Win32;
-using Mono.Data.Sqlite;
 using PELRILOR.ServerSideComponents.Security;
 
 namespace HB.Ssc.Install
@@ -100,32 +99,7 @@ namespace HB.Ssc.Install
 
         static void _CreateDatabase(string file, string schema)
         {
-            string path = _Local(file);
-            if (File.Exists(path))
-            {
-                Console.WriteLine("Database {0}: exists", path);
-                return;
-            }
-            string sql = File.ReadAllText(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema"), schema));
-            try
-            {
-                using (SqliteConnection connection = new SqliteConnection("Data Source=" + path))
-                {
-                    connection.Open();
-                    using (SqliteCommand command = connection.CreateCommand())
-                    {
-                        command.CommandText = sql;
-                        command.ExecuteNonQuery();
-                    }
-                }
-            }
-            catch (Exception)
-            {
-                // A half-made file would be taken for an existing database next time.
-                File.Delete(path);
-                throw;
-            }
-            Console.WriteLine("Database {0}: created from {1}", path, schema);
+            Console.WriteLine(HBTablespaceCollection.CreateDataFile(file, schema) ? "Database {0}: created from {1}" : "Database {0}: exists", _Local(file), schema);
         }
 
         static int _Count(OleDbConnection connection, string sql, params object[] values)

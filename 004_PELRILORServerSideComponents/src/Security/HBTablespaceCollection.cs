@@ -3,6 +3,8 @@ using System.EnterpriseServices;
 using System.Runtime.InteropServices;
 using System.Collections;
 using System.Data.OleDb;
+using System.IO;
+using Mono.Data.Sqlite;
 
 namespace PELRILOR.ServerSideComponents.Security
 {
@@ -38,13 +40,50 @@ namespace PELRILOR.ServerSideComponents.Security
                     command.Parameters.AddWithValue("?", name);
                     command.Parameters.AddWithValue("?", fileName);
                     command.ExecuteNonQuery();
+                    // A data file that does not exist yet is made as a new empty user database.
+                    CreateDataFile(fileName, "tablespace.sql");
                     return new HBTablespace(_sys_connect, name);
                 }
             }
-            catch (OleDbException exception)
+            catch (Exception exception) when (exception is ExternalException || exception is IOException || exception is UnauthorizedAccessException)
             {
                 throw new HBException(string.Format("Не удалось создать табличное пространство {0}", name), exception);
             }
+        }
+
+        /// <summary>
+        /// Makes the database file from a schema file of the schema folder beside the program
+        /// (hb_dbms.sql, tablespace.sql) and returns true; a file that exists is left as it is and
+        /// gives false. A Windows path such as DIR\home.mdb names the file in DIR on this system.
+        /// The Jet engine here is the SQLite stand-in (stubs/OleDb), so the file is made through it.
+        /// </summary>
+        public static bool CreateDataFile(string fileName, string schema)
+        {
+            string path = Path.DirectorySeparatorChar == '/' ? fileName.Replace('\\', '/') : fileName;
+            if (File.Exists(path))
+            {
+                return false;
+            }
+            string sql = File.ReadAllText(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema"), schema));
+            try
+            {
+                using (SqliteConnection connection = new SqliteConnection("Data Source=" + path))
+                {
+                    connection.Open();
+                    using (SqliteCommand command = connection.CreateCommand())
+                    {
+                        command.CommandText = sql;
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // A half-made file would be taken for an existing database next time.
+                File.Delete(path);
+                throw;
+            }
+            return true;
         }
 
         public void RemoveTablespace(string name)
