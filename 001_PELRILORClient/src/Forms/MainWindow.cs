@@ -88,7 +88,7 @@ namespace PELRILOR.Client.Forms
 
       // controlPanel_ControlAdded joins a view's toolbar after the panel's last row. Mono fills
       // the rows of a tool strip panel at its layout only, which has not run yet while the window
-      // loads, so it is laid out first.
+      // loads, so it is laid out first. Its rows, not Mono's flow of its strips, give its height.
       this.toolStripPanel1.AutoSize=false;
       this.toolStripPanel1.PerformLayout();
       this.toolStripButton_expenses.PerformClick();

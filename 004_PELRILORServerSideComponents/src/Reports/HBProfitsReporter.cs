@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data.OleDb;
 using System.EnterpriseServices;
 using System.Runtime.InteropServices;
@@ -22,7 +21,10 @@ namespace PELRILOR.ServerSideComponents.Reports
 
 		// Проводки по доходам: наименование дохода ('30.x') в дебете, валюта ('1' или '2.*')
 		// в кредите.
-		private const string _query = @"SELECT {0} FROM (((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '30.%') AND (credit = '1') OR (debit LIKE '30.%') AND (credit LIKE '2.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) INNER JOIN accounts accounts_2 ON derivedtbl_1.credit = accounts_2.name_) WHERE 1=1 {1} {2}{3}{4}{5} GROUP BY {6}";
+		private const string _query = @"SELECT {0} FROM (((SELECT date_, debit, credit, sum_ FROM transactions_log WHERE (debit LIKE '30.%') AND (credit = '1') OR (debit LIKE '30.%') AND (credit LIKE '2.%')) derivedtbl_1 INNER JOIN accounts ON derivedtbl_1.debit = accounts.name_) INNER JOIN accounts accounts_2 ON derivedtbl_1.credit = accounts_2.name_) WHERE 1=1{1} GROUP BY {2}";
+
+		// Уровни отчета: валюта, наименование дохода, день.
+		private static readonly string[] _levels = { "accounts_2.describe_", "accounts.describe_", "derivedtbl_1.date_" };
 
 		// Объект соединения с поставщиком данных
 		private OleDbConnection _connection;
@@ -79,58 +81,12 @@ namespace PELRILOR.ServerSideComponents.Reports
 		{
 			try
 			{
-				switch (path.Length)
-				{
-					case 0:
-						return _GetReportNodes("accounts_2.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", string.Empty, "accounts_2.describe_");
-
-					case 1:
-						return _GetReportNodes("accounts.describe_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts_2.describe_ = ?)", "accounts.describe_", path[0]);
-
-					case 2:
-						return _GetReportNodes("derivedtbl_1.date_ AS expr, SUM(derivedtbl_1.sum_) AS sum_", "AND (accounts_2.describe_ = ?) AND (accounts.describe_ = ?)", "derivedtbl_1.date_", path[0], path[1]);
-
-					default:
-						return new string[0];
-				}
+				return new HBReporterHelper { Connection = _connection }.GetLevelNodes(_query, _levels, path, _start_date, _end_date);
 			}
 			catch (NullReferenceException)
 			{
 				// A null path returns a single placeholder node, as in the other reporters.
 				return new string[] { "Доходы" };
-			}
-		}
-
-		/// <summary>
-		/// The name parameters come first, then the optional bounds, as the ? marks appear.
-		/// </summary>
-		private string[] _GetReportNodes(string columns, string filter, string groupBy, params string[] names)
-		{
-			List<string> items = new List<string>();
-
-			using (OleDbCommand command = _connection.CreateCommand())
-			{
-				command.CommandText = string.Format(_query, columns, filter,
-					_start_date.HasValue || _end_date.HasValue ? "AND " : string.Empty,
-					_start_date.HasValue ? "(derivedtbl_1.date_ >= ?)" : string.Empty,
-					_start_date.HasValue && _end_date.HasValue ? " AND " : string.Empty,
-					_end_date.HasValue ? "(derivedtbl_1.date_ <= ?)" : string.Empty,
-					groupBy);
-
-				foreach (string name in names)
-					command.Parameters.AddWithValue("?", name);
-
-				if (_start_date.HasValue)
-					command.Parameters.AddWithValue("?", _start_date);
-
-				if (_end_date.HasValue)
-					command.Parameters.AddWithValue("?", _end_date);
-
-				using (OleDbDataReader reader = command.ExecuteReader())
-					while (reader.Read())
-						items.Add(string.Format("{0}: {1}", reader["expr"] is DateTime ? ((DateTime)reader["expr"]).ToShortDateString() : reader["expr"], reader["sum_"]));
-
-				return items.ToArray();
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.OleDb;
 
 namespace PELRILOR.ServerSideComponents.Reports
@@ -92,6 +93,45 @@ WHERE (dateserial(derivedtbl_calendar_2.year_, derivedtbl_calendar_1.month_, 1) 
 				return string.Format(df_calendar, tables, predicate);
 			}
 		}
+		/// <summary>
+		/// The nodes under a path of a report whose levels group the rows of the query by the
+		/// columns of levels in turn, path[i] being a value of levels[i]; each node is "text: sum".
+		/// The query takes {0} the columns, {1} the filter and {2} the grouping, and has the columns
+		/// derivedtbl_1.date_ and derivedtbl_1.sum_. Null dates leave that end of the period open.
+		/// </summary>
+		internal string[] GetLevelNodes(string query, string[] levels, string[] path, DateTime? startDate, DateTime? endDate)
+		{
+			List<string> items = new List<string>();
+			if (path.Length >= levels.Length)
+				return items.ToArray();
+
+			using (OleDbCommand command = Connection.CreateCommand())
+			{
+				string filter = string.Empty;
+				for (int i = 0; i < path.Length; i++)
+				{
+					filter += string.Format(" AND ({0} = ?)", levels[i]);
+					command.Parameters.AddWithValue("?", path[i]);
+				}
+				if (startDate.HasValue)
+				{
+					filter += " AND (derivedtbl_1.date_ >= ?)";
+					command.Parameters.AddWithValue("?", startDate);
+				}
+				if (endDate.HasValue)
+				{
+					filter += " AND (derivedtbl_1.date_ <= ?)";
+					command.Parameters.AddWithValue("?", endDate);
+				}
+				command.CommandText = string.Format(query, levels[path.Length] + " AS expr, SUM(derivedtbl_1.sum_) AS sum_", filter, levels[path.Length]);
+
+				using (OleDbDataReader reader = command.ExecuteReader())
+					while (reader.Read())
+						items.Add(string.Format("{0}: {1}", reader["expr"] is DateTime ? ((DateTime)reader["expr"]).ToShortDateString() : reader["expr"], reader["sum_"]));
+			}
+			return items.ToArray();
+		}
+
 		/// <summary>
 		/// Возвращает или задает параметры соединения
 		/// </summary>
