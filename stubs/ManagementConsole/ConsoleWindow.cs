@@ -83,8 +83,8 @@ namespace Microsoft.ManagementConsole
             if (scopeNode.ViewDescriptions.Count > 0)
             {
                 MmcListViewDescription description = (MmcListViewDescription)scopeNode.ViewDescriptions[scopeNode.ViewDescriptions.DefaultIndex];
-                MmcListView.Creating = _snapIn;
                 _view = (MmcListView)Activator.CreateInstance(description.ViewType, true);
+                _view.SnapIn = _snapIn;
                 _view.OnInitialize(new AsyncStatus());
             }
             _shownVersion = -1;

@@ -9,14 +9,8 @@ namespace Microsoft.ManagementConsole
 {
     public class MmcListView
     {
-        // The console sets this before it creates a view, so the view's own constructor already
-        // sees its SnapIn, as under MMC.
-        [ThreadStatic]
-        internal static SnapIn Creating;
-
         public MmcListView()
         {
-            SnapIn = Creating;
             Columns = new MmcListViewColumnCollection();
             Columns.Add(new MmcListViewColumn("Имя", 150));
             ResultNodes = new ResultNodeCollection();
@@ -25,7 +19,9 @@ namespace Microsoft.ManagementConsole
             SelectionData = new SelectionData(this);
         }
 
-        public SnapIn SnapIn { get; private set; }
+        // Set by the console once it has created the view, as under MMC: not yet in the view's
+        // constructor, already in OnInitialize.
+        public SnapIn SnapIn { get; internal set; }
         public MmcListViewColumnCollection Columns { get; private set; }
         public ResultNodeCollection ResultNodes { get; private set; }
         public ResultNodeCollection SelectedNodes { get; private set; }

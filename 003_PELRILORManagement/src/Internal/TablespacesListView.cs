@@ -31,16 +31,13 @@ namespace PELRILOR.Management.Internal
 
 		private IHBConnection _connection;
 
-		public TablespacesListView()
-		{
-			// A single connection from the snap-in is reused for every collection this view
-			// creates.
-			_connection = ((HBSnapIn)this.SnapIn).Connection;
-		}
-
 		protected override void OnInitialize(AsyncStatus status)
 		{
 			base.OnInitialize(status);
+
+			// A single connection from the snap-in is reused for every collection this view
+			// creates. The console sets SnapIn only after it has constructed the view.
+			_connection = ((HBSnapIn)this.SnapIn).Connection;
 
 			this.Columns[0].Title = "База данных";
 			this.Columns[0].SetWidth(200);

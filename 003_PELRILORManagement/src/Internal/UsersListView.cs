@@ -28,14 +28,10 @@ namespace PELRILOR.Management.Internal
 
 		private IHBConnection _connection;
 
-		public UsersListView()
-		{
-			_connection = ((HBSnapIn)this.SnapIn).Connection;
-		}
-
 		protected override void OnInitialize(AsyncStatus status)
 		{
 			base.OnInitialize(status);
+			_connection = ((HBSnapIn)this.SnapIn).Connection;
 
 			this.Columns[0].Title = "Пользователь";
 			this.Columns[0].SetWidth(200);
