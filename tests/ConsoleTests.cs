@@ -58,6 +58,14 @@ namespace PELRILOR.Tests
             Assert.Null(SignIn("ADMIN", "wrong", box => { message = MessageText(box); box.DialogResult = DialogResult.OK; }));
             Assert.Equal("Неверное имя пользователя или пароль!", message);
             Assert.Empty(window.Tree.Nodes);
+
+            // A snap-in whose sign-in failed has no connection and asks again when one is wanted.
+            HBSnapIn snapIn = new HBSnapIn();
+            AnswerLogin("ADMIN", "wrong");
+            Answer<Form>(box => box.DialogResult = DialogResult.OK);
+            AnswerLogin("ADMIN", "admin");
+            Assert.Null(snapIn.Connection);
+            Assert.Contains(database, snapIn.Connection.GetAvailableTablespace());
         }
 
         // M2: the databases node lists the databases with their files.
@@ -266,18 +274,20 @@ namespace PELRILOR.Tests
         // (and the message box that may follow, by error).
         SnapIn SignIn(string user, string password, Action<Form> error = null)
         {
-            Answer<Login>(login =>
-            {
-                Type(login, "userTextBox", user);
-                Type(login, "passwordTextBox", password);
-                Click(login, "okButton");
-            });
+            AnswerLogin(user, password);
             if (error != null)
             {
                 Answer(error);
             }
             return window.AddSnapIn(typeof(HBSnapIn).Assembly);
         }
+
+        void AnswerLogin(string user, string password) => Answer<Login>(login =>
+        {
+            Type(login, "userTextBox", user);
+            Type(login, "passwordTextBox", password);
+            Click(login, "okButton");
+        });
 
         void Open(string scopeNode) => window.Tree.SelectedNode = window.Tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == scopeNode);
 

@@ -101,6 +101,9 @@ namespace PELRILOR.Management
                 }
                 catch (HBException ex)
                 {
+                    // The connection that did not open is dropped, so Connection asks again.
+                    _connect.Dispose();
+                    _connect = null;
                     ErrorMessageBox(ex.Message);
                 }
             }
