@@ -228,14 +228,15 @@ namespace PELRILOR.Tests
             Form sheet = Properties("FAMILY");
             AddItems(Page(sheet, "Пользователи"), "IVAN");
             AddItems(Page(sheet, "Базы данных"), database);
-            Click(sheet, "OK");
+            Click(sheet, "Применить");
             Assert.Contains("IVAN", Users().UsersOfGroup("FAMILY").Cast<HBUser>().Select(u => u.Name));
             Assert.True(Tablespaces().IsAllowedForGroup(database, "FAMILY"));
 
-            sheet = Properties("FAMILY");
             RemoveItem(Page(sheet, "Пользователи"), "IVAN");
+            RemoveItem(Page(sheet, "Базы данных"), database);
             Click(sheet, "OK");
             Assert.Empty(Users().UsersOfGroup("FAMILY").Cast<HBUser>());
+            Assert.False(Tablespaces().IsAllowedForGroup(database, "FAMILY"));
 
             Select("FAMILY");
             Answer<Form>(box => box.DialogResult = DialogResult.Yes);
