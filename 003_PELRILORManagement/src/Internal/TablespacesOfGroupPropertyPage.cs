@@ -106,9 +106,8 @@ namespace PELRILOR.Management.Internal
 
 		protected override bool OnOK()
 		{
-			// The result of OnApply is ignored, so the sheet closes even when applying failed.
-			this.OnApply();
-			return true;
+			// The sheet stays open when applying fails, so the changes can be sent again.
+			return !this.Dirty || this.OnApply();
 		}
 	}
 }

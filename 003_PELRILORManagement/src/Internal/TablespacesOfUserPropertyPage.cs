@@ -97,6 +97,7 @@ namespace PELRILOR.Management.Internal
                 {
                     HBSnapIn snap = (HBSnapIn)this.ParentSheet.SnapIn;
                     snap.ErrorMessageBox(e.Message);
+                    return false;
                 }
                 return true;
             }
@@ -106,8 +107,8 @@ namespace PELRILOR.Management.Internal
 
         protected override Boolean OnOK()
         {
-            this.OnApply();
-            return true;
+            // The sheet stays open when applying fails, so the changes can be sent again.
+            return !this.Dirty || this.OnApply();
         }
     }
 }

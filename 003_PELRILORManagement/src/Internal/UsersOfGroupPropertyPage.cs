@@ -109,8 +109,8 @@ namespace PELRILOR.Management.Internal
 
         protected override Boolean OnOK()
         {
-            this.OnApply();
-            return true;
+            // The sheet stays open when applying fails, so the changes can be sent again.
+            return !this.Dirty || this.OnApply();
         }
     }
 }

@@ -107,8 +107,8 @@ namespace PELRILOR.Management.Internal
 
 		protected override bool OnOK()
 		{
-			this.OnApply();
-			return true;
+			// The sheet stays open when applying fails, so the changes can be sent again.
+			return !this.Dirty || this.OnApply();
 		}
 	}
 }
