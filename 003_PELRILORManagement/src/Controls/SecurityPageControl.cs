@@ -246,6 +246,7 @@ namespace PELRILOR.Management.Controls
                     }
                 }
             }
+            list.Dispose();
         }
 
         private void removeButton_Click(object sender, EventArgs e)
