@@ -197,6 +197,11 @@ namespace PELRILOR.Tests
                 Assert.Throws<HBException>(() => expenses.Add(A, "Еда", "Сыр", 1, 1, "Рубль"));
                 expenses.RemoveExpensesType("Дом");
                 Assert.Equal(new[] { "20.1.1 Хлеб" }, Rows(expenses.ExpensesNames, "name_", "describe_"));
+                // Removing the type 20.1 keeps the type 20.10.
+                for (int i = 2; i <= 10; i++)
+                    expenses.AddExpensesType("Тип " + i);
+                expenses.RemoveExpensesType("Еда");
+                Assert.Equal(9, Rows(expenses.ExpensesTypes).Length);
             }
         }
 
@@ -269,6 +274,10 @@ namespace PELRILOR.Tests
                 Assert.Equal(new[] { "Доллар:60", "Рубль:-5200" }, Remainder(currency));
                 currency.Conversion(B, "Доллар", 59.996, "Евро", 55);
                 Assert.Equal(new[] { "Евро:55", "Рубль:-5200" }, Remainder(currency));
+                // An unknown currency writes no leg of the operation.
+                Assert.Throws<HBException>(() => currency.Buy(C, "Фунт", 100, 1));
+                Assert.Throws<HBException>(() => currency.Conversion(C, "Евро", 5, "Фунт", 4));
+                Assert.Equal(new[] { "Евро:55", "Рубль:-5200" }, Remainder(currency));
             }
         }
 
@@ -290,9 +299,9 @@ namespace PELRILOR.Tests
                 };
                 Assert.Equal(new[] { 1, 2 }, new[] { count("profits_of_deposits"), count("transactions_log") });
                 Assert.Equal(new[] { "Рубль:-400" }, Remainder(connection.CreateCurrency()));
-                Assert.Contains(-percent + " PERCENT 7", Rows(deposits[null, null], "log_id", "operation", "sum_"));
-                deposits.RemoveOperation(-percent);
-                Assert.Equal(0, count("profits_of_deposits"));
+                Assert.Contains(percent + " PERCENT 7", Rows(deposits[null, null], "log_id", "operation", "sum_"));
+                deposits.RemoveOperation(percent);
+                Assert.Equal(new[] { 0, 2 }, new[] { count("profits_of_deposits"), count("transactions_log") });
             }
         }
 

@@ -156,6 +156,17 @@ namespace PELRILOR.ServerSideComponents
                 counter = Convert.ToInt32(command.ExecuteScalar());
             }
 
+            // The currency account is looked up before the first leg, so an unknown name writes
+            // nothing.
+            using (OleDbCommand command = _connect.CreateCommand())
+            {
+                command.CommandText =
+                    @"SELECT COUNT(*) FROM accounts WHERE (is_group = 0) AND (name_ LIKE '2.%') AND (describe_ = ?)";
+                command.Parameters.AddWithValue("?", currencyName);
+                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
+                    throw new HBException("Не удалось добавить запись");
+            }
+
             // покупка
             using (OleDbCommand command = _connect.CreateCommand())
             {
@@ -215,6 +226,17 @@ namespace PELRILOR.ServerSideComponents
 
                 // определили счетчик
                 counter = Convert.ToInt32(command.ExecuteScalar());
+            }
+
+            // The destination account is looked up before the first leg, so an unknown name writes
+            // nothing.
+            using (OleDbCommand command = _connect.CreateCommand())
+            {
+                command.CommandText =
+                    @"SELECT COUNT(*) FROM accounts WHERE (is_group = 0) AND (name_ LIKE '2.%') AND (describe_ = ?)";
+                command.Parameters.AddWithValue("?", destCurrencyName);
+                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
+                    throw new HBException("Не удалось добавить запись");
             }
 
             // обмениваем - покупка/продажа

@@ -102,10 +102,10 @@ namespace PELRILOR.ServerSideComponents
 
             using (OleDbCommand comm = _connection.CreateCommand())
             {
-                // For interest this returns the id in profits_of_deposits, which the listing shows
-                // negated.
+                // For interest this returns the id in profits_of_deposits negated, as the listing
+                // shows it and RemoveOperation takes it.
                 comm.CommandText = "SELECT @@IDENTITY";
-                return Convert.ToInt32(comm.ExecuteScalar());
+                return (operation == DepositOperation.Percent ? -1 : 1) * Convert.ToInt32(comm.ExecuteScalar());
             }
         }
 

@@ -256,7 +256,7 @@ namespace PELRILOR.ServerSideComponents
             using (OleDbCommand comm = _connection.CreateCommand())
             {
                 // Deletes the type group and every account whose code starts with the group's
-                // code; the pattern '20.1%' also matches codes such as '20.10', so those go too.
+                // code and a dot, e.g. '20.1' and '20.1.3' but not '20.10'.
                 comm.CommandText = 
                     "DELETE FROM accounts " +
                     "WHERE (name_ IN(SELECT accounts_2.name_ " +
@@ -266,7 +266,7 @@ namespace PELRILOR.ServerSideComponents
                     "        WHERE (is_group = -1) AND " +
                     "            (describe_ = ?) AND " +
                     "            (name_ LIKE '20.%')) derivedtbl_1 " +
-                    "WHERE (accounts_2.name_ LIKE derivedtbl_1.name_+'%')))";
+                    "WHERE (accounts_2.name_ = derivedtbl_1.name_) OR (accounts_2.name_ LIKE derivedtbl_1.name_+'.%')))";
 
                 comm.Parameters.AddWithValue("?", expensesType);
 
