@@ -131,8 +131,8 @@ namespace PELRILOR.ServerSideComponents
                 }
 
                 // получени каталога исходных данных
-                string data_dir = (string)Registry.LocalMachine.OpenSubKey(@"SOFTWARE\VELVAVEL\HB 2.0").GetValue("data_dir",
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\VELVAVEL\HB 2.0");
+                string data_dir = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\VELVAVEL\HB 2.0", "data_dir", null) ??
+                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\VELVAVEL\HB 2.0";
 
                 // настройка параметров доступа файловой системей
                 if (os.Version >= new Version(5, 2))
@@ -163,10 +163,11 @@ namespace PELRILOR.ServerSideComponents
                 process.StartInfo.RedirectStandardOutput = true;                    // перехватить информацию из консольного окна
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;          // окно для вывода информации из консоли не создавать
                 process.Start();
-                process.WaitForExit();
                 // The child's output is decoded as code page 866 and written to the log in one
-                // piece.
+                // piece. It is read to the end before the wait, so a full pipe cannot block the
+                // child.
                 _LogMessage(new StreamReader(process.StandardOutput.BaseStream, Encoding.GetEncoding(866)).ReadToEnd());
+                process.WaitForExit();
                 // Stopping the running application means the next activation starts it with the
                 // identity set above.
                 catalog.ShutdownApplication(application_name);

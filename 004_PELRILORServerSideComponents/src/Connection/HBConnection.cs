@@ -44,10 +44,10 @@ namespace PELRILOR.ServerSideComponents.Connection
 
         public HBConnection()
         {
-            // The registry key must exist; only the data_dir value may be absent, in which case
-            // the CommonApplicationData default is used, as in the installer.
-            string data_dir = (string)Registry.LocalMachine.OpenSubKey(@"SOFTWARE\VELVAVEL\HB 2.0").GetValue("data_dir",
-                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\VELVAVEL\HB 2.0");
+            // Without the registry key or its data_dir value the CommonApplicationData default is
+            // used, as in the installer; the key is closed once read.
+            string data_dir = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\VELVAVEL\HB 2.0", "data_dir", null) ??
+                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\VELVAVEL\HB 2.0";
 
             OleDbConnectionStringBuilder connect_builder = new OleDbConnectionStringBuilder();
             // Pointer size picks the UDL file. For example, a 64-bit process (IntPtr.Size 8) uses
