@@ -85,7 +85,16 @@ namespace PELRILOR.ServerSideComponents.Connection
             // The name and hash are stored before Authentification, which reads them.
             _user_name = userName;
             _passw_hash = HBUser.GetPasswHash(password);
-            Authentification();
+            try
+            {
+                Authentification();
+            }
+            catch (HBException)
+            {
+                // A failed check closes the connection again, so Open may be retried.
+                _sys_connect.Close();
+                throw;
+            }
         }
 
         public void Close()
