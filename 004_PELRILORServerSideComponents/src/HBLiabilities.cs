@@ -447,9 +447,8 @@ namespace PELRILOR.ServerSideComponents
                 using (OleDbCommand _select = _connect.CreateCommand())
                 {
                     _select.CommandText = @"SELECT COUNT(*) AS expr1 FROM accounts WHERE (name_=?)";
-                    // The existence check binds the key as an int, while the insert binds it as a
-                    // string.
-                    _select.Parameters.AddWithValue("?", _kvp.Key);
+                    // The key is bound as a string, as name_ is text, in the check and the insert.
+                    _select.Parameters.AddWithValue("?", _kvp.Key.ToString());
                     if (Convert.ToInt32(_select.ExecuteScalar()) == 0)
                     {
                         using (OleDbCommand _insert = _connect.CreateCommand())
