@@ -273,6 +273,8 @@ namespace PELRILOR.Tests
                 Assert.Equal(new[] { "Рубль: 5000" }, liabilities.GetReportNodes("Остаток/Кредиторская задолженность"));
                 IHBOlapReport expenses = ((IHBOlapReportProvider)connection.CreateExpenses()).GetOlapReports(HBOlapDetailLevel.Month, B, C).Single();
                 Assert.Equal(new[] { "Дом 2024/4/11: 10", "Еда 2023/2/5: 80" }, Sums(expenses, "Вид расхода"));
+                // A period that starts in a year after the last posting has nothing in it.
+                Assert.Empty(Sums(((IHBOlapReportProvider)connection.CreateExpenses()).GetOlapReports(HBOlapDetailLevel.Month, new DateTime(2025, 1, 1), null).Single(), "Вид расхода"));
                 Assert.Throws<HBException>(() => ((IHBOlapReportProvider)connection.CreateCurrency()).GetOlapReports(HBOlapDetailLevel.Year, C, A));
                 Assert.Throws<HBException>(() => ((IHBOlapReportProvider)connection.CreateDeposits()).GetOlapReports(HBOlapDetailLevel.Year, C, A));
             }

@@ -79,9 +79,9 @@ WHERE (dateserial(derivedtbl_calendar_2.year_, derivedtbl_calendar_1.month_, 1) 
 
 				string tables = string.Empty;
 				// This gives one row per year, inclusive. Start 2019 and end 2021 produce 3
-				// SELECTs joined by 2 UNION ALLs. If start is after end, no rows are made and the
-				// FROM list gets an empty subquery.
-				for (int i = 0; i <= (endYear - startYear); i++)
+				// SELECTs joined by 2 UNION ALLs. If start is after end, the start year alone is
+				// made, and the period's own filter keeps only those of its months in the period.
+				for (int i = 0; i <= Math.Max(endYear - startYear, 0); i++)
 				{
 					// The alias accounts_{year} never clashes with accounts_2 to accounts_12 in
 					// the month list, because years are larger than 12.
