@@ -115,10 +115,9 @@ namespace PELRILOR.ServerSideComponents.Reports
 						return new string[0];
 				}
 			}
-			catch (NullReferenceException)
+			catch (NullReferenceException) when (path == null)
 			{
-				// A null path or null element lands here and returns a single placeholder node
-				// instead of throwing.
+				// A null path lands here and returns the report's single title node.
 				return new string[] { "Валюта" };
 			}
 		}

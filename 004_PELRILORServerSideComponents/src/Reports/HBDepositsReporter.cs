@@ -193,12 +193,11 @@ namespace PELRILOR.ServerSideComponents.Reports
 						return new string[0];
 				}
 			}
-			catch (NullReferenceException)
+			catch (NullReferenceException) when (path == null)
 			{
-				// A null path, a null first element, or a reporter built with the parameterless
-				// constructor (whose _connection is still null) ends up here. These cases get a
-				// single root label instead of an exception. Other exceptions, including database
-				// errors, propagate to the caller.
+				// A null path ends up here and gets a single root label instead of an exception.
+				// Other exceptions, including database errors and a missing connection, propagate
+				// to the caller.
 				return new string[1] {"Депозиты"};
 			}
 		}

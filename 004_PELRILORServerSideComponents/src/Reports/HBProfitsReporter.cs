@@ -83,7 +83,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 			{
 				return new HBReporterHelper { Connection = _connection }.GetLevelNodes(_query, _levels, path, _start_date, _end_date);
 			}
-			catch (NullReferenceException)
+			catch (NullReferenceException) when (path == null)
 			{
 				// A null path returns a single placeholder node, as in the other reporters.
 				return new string[] { "Доходы" };
