@@ -80,6 +80,19 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
+        public void ACurrencyWithOneRateGetsNoLabelAndADayWithoutRateLeavesItsCellEmpty()
+        {
+            // AZN has one rate only; CNY has none on 10 June 2026.
+            WithRates((window, labels) =>
+            {
+                Assert.Equal(new[] { "USD 74.93", "CNY 11.49" }, labels.Select(l => l.Text));
+                var menu = (ContextMenuStrip)Field(window, "contextMenuStrip1");
+                string all = Excel(() => menu.Items["allCurrencyDynToolStripMenuItem"].PerformClick());
+                Assert.Contains("\n2026-06-09\t75.8451\t10.8926\n2026-06-10\t76.1148\t\n2026-06-11\t76.408\t10.8199\n", all);
+            }, "USD;AZN;CNY");
+        }
+
+        [Fact]
         public void DayWithoutRateGivesMinusOne()
         {
             var provider = new RURatesProvider();
@@ -108,11 +121,11 @@ namespace PELRILOR.Tests
         }
 
         // Signs in to a new database as a user would; the window's start finds the provider that
-        // the settings name and shows the rates of USD and EUR on its status strip.
-        static void WithRates(Action<MainWindow, ToolStripStatusLabel[]> body)
+        // the settings name and shows the rates of the currencies given (USD and EUR) on its status strip.
+        static void WithRates(Action<MainWindow, ToolStripStatusLabel[]> body, string currencies = "USD;EUR")
         {
             TestDatabase.Setup();
-            PELRILOR.Client.Properties.Settings.Default.ShowCurrencies = "USD;EUR";
+            PELRILOR.Client.Properties.Settings.Default.ShowCurrencies = currencies;
             OnUiThread(() =>
             {
                 MainWindow window;

@@ -159,14 +159,16 @@ namespace PELRILOR.Client.Forms
             if(c==curr.Abbreviation)
             {
               // Moves the start date back one day at a time until at least two daily rates fall in
-              // the window, which bridges days with no published rate.
+              // the window, which bridges days with no published rate. A currency with fewer than
+              // two rates in the year that the report shows gets no label.
               DateTime dt=this._hb_currency_rates_provider.LastCurrencyRateDailyDate(), pdt=dt;
               Dictionary<DateTime,Double> vals;
               do
               {
                 pdt=pdt.AddDays(-1.0);
                 vals=this._hb_currency_rates_provider.GetCurrencyRateDailyDyn(curr,pdt,dt);
-              }while(vals.Count<2);
+              }while(vals.Count<2&&pdt>dt.AddDays(-365.0));
+              if(vals.Count<2) continue;
               // The first two keys are taken as the earlier and the later date.
               System.Collections.IEnumerator enumer=vals.Keys.GetEnumerator();
               enumer.MoveNext();
@@ -232,10 +234,11 @@ namespace PELRILOR.Client.Forms
         for(int i=workbook.Sheets.Count;i>1;i--) ((Microsoft.Office.Interop.Excel.Worksheet)workbook.Sheets[i]).Delete();
 
         // Row 0 is the header. One row follows for each date of the first currency, e.g. 250 dates
-        // and 2 currencies give 251x3. Every other currency must have a rate on each of those
-        // dates.
+        // and 2 currencies give 251x3. Another currency's cell stays empty on a date that it has
+        // no rate for.
         Object[,] _values=new Object[vals_l[0].Count+1,curencies.Length+1];
         int c=0;
+        Double v;
         foreach(DateTime d in vals_l[0].Keys)
         {
           if(c==0)
@@ -245,7 +248,7 @@ namespace PELRILOR.Client.Forms
             c++;
           }
           _values[c,0]=d.Date;
-          for(int j=0;j<curencies.Length;j++) _values[c,j+1]=vals_l[j][d];
+          for(int j=0;j<curencies.Length;j++) _values[c,j+1]=vals_l[j].TryGetValue(d,out v)?(Object)v:null;
           c++;
         }
 
