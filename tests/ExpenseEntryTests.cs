@@ -18,7 +18,7 @@ namespace PELRILOR.Tests
     public class ExpenseEntryTests
     {
         // Runs the body on an STA thread where a timer answers each dialog with the next handler
-        // given for its type; a message box fails the test.
+        // given for its type; a message box that no handler is given for fails the test.
         static void Run(Action<Action<Type, Action<Form>>> body)
         {
             Exception error = null;
@@ -37,7 +37,7 @@ namespace PELRILOR.Tests
                             if (!form.Visible || seen.Contains(form) || (i < 0 && !message)) continue;
                             seen.Add(form);
                             // An error message fails the test once it is closed.
-                            if (message)
+                            if (i < 0)
                             {
                                 error = error ?? new Exception("a message: " + form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form));
                                 form.Close();
@@ -121,12 +121,20 @@ namespace PELRILOR.Tests
         [Fact]
         public void C3_AddWithOkShowsTheEntryInTheView()
         {
-            Prepare().Dispose();
+            using (HBConnection other = Prepare())
             Run(on =>
             {
                 OperationsControl view = Start(on);
                 on(typeof(AddExpense), dlg =>
                 {
+                    // A name that another user removes meanwhile fails the save: the error is
+                    // shown and the dialog stays with its input.
+                    Enter(dlg, "Продукты", "Молоко", 2, 45.5);
+                    using (IHBExpenses expenses = other.CreateExpenses())
+                        expenses.RemoveExpensesName("Молоко");
+                    on(typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic), box => box.Close());
+                    Find<Button>(dlg, "ok_button").PerformClick();
+                    Assert.Equal(DialogResult.None, dlg.DialogResult);
                     Enter(dlg, "Продукты", "Хлеб", 2, 45.5);
                     Find<Button>(dlg, "ok_button").PerformClick();
                 });

@@ -57,7 +57,9 @@ namespace PELRILOR.Client.Controls.Inside
          FillCurrency();
 
          // Задаем валюту
-         currencyComboBox.SelectedIndex = 0;
+         // The list is empty when loading the currencies failed.
+         if (currencyComboBox.Items.Count > 0)
+            currencyComboBox.SelectedIndex = 0;
       }
 
       // Конструктор формы для обновления данных 
@@ -72,13 +74,15 @@ namespace PELRILOR.Client.Controls.Inside
          // Mono fills the bound lists only when the form has a binding context, as a shown form does.
          BindingContext = new BindingContext();
          // The type is set before the name because the name list is bound through the type
-         // relation and only holds names of the current type. FindString matches by prefix and
-         // returns -1 when nothing matches, which leaves the box with no selection.
+         // relation and only holds names of the current type. FindString matches by prefix, which
+         // suits the types that the list sorts; the names and currencies come in the database's
+         // order and are matched whole. Both return -1 when nothing matches, which leaves the box
+         // with no selection.
          Type_comboBox.SelectedIndex = Type_comboBox.FindString(expenseType);
-         Name_comboBox.SelectedIndex = Name_comboBox.FindString(expenseName);
+         Name_comboBox.SelectedIndex = Name_comboBox.FindStringExact(expenseName);
          countNumericControl.Value = count;
          expenseNumericControl.Value = sum;
-         currencyComboBox.SelectedIndex = currencyComboBox.FindString(currency);
+         currencyComboBox.SelectedIndex = currencyComboBox.FindStringExact(currency);
 
          Text = "Править расходную операцию";
          next_button.Visible = false;
@@ -147,7 +151,8 @@ namespace PELRILOR.Client.Controls.Inside
       }
 
       // Добавление или изменение расхода
-      private void Exec()
+      // False when the database refuses the entry; the error has then been shown.
+      private bool Exec()
       {
          try
          {            
@@ -180,6 +185,7 @@ namespace PELRILOR.Client.Controls.Inside
                      break;
                }
             }
+            return true;
          }
          catch (DbException dbEx)
          {
@@ -193,6 +199,7 @@ namespace PELRILOR.Client.Controls.Inside
          {
             MessageBox.Show(comEx.Message, Program.Logo, MessageBoxButtons.OK, MessageBoxIcon.Error);
          }
+         return false;
       }
 
       // Обработка смены вида расходов
@@ -219,8 +226,10 @@ namespace PELRILOR.Client.Controls.Inside
       // Обработка закрытия формы при нажатии клавиши ОК
       private void ok_button_Click(object sender, EventArgs e)
       {
-         // Closing comes from the button's DialogResult, not from this handler.
-         Exec();
+         // Closing comes from the button's DialogResult, which a failed save takes back, so the
+         // dialog stays with its input.
+         if (!Exec())
+            DialogResult = DialogResult.None;
       }
 
       //Событие добавления вида расходов
@@ -280,7 +289,7 @@ namespace PELRILOR.Client.Controls.Inside
                //Задаем для комбобокса выбор созданого значения
                Type_comboBox.SelectedIndex = Type_comboBox.FindString(expenseType);
                //Задаем для комбобокса выбор созданого значения
-               Name_comboBox.SelectedIndex = Name_comboBox.FindString(editBox.Value);
+               Name_comboBox.SelectedIndex = Name_comboBox.FindStringExact(editBox.Value);
             }
             catch (DbException dbEx)
             {
@@ -314,7 +323,7 @@ namespace PELRILOR.Client.Controls.Inside
                //Перезаполняем список комбобокса
                FillCurrency();
                //Задаем для комбобокса выбор созданого значения
-               currencyComboBox.SelectedIndex = currencyComboBox.FindString(editBox.Value);
+               currencyComboBox.SelectedIndex = currencyComboBox.FindStringExact(editBox.Value);
             }
             catch (DbException dbEx)
             {
@@ -397,8 +406,8 @@ namespace PELRILOR.Client.Controls.Inside
 
       public string ExpenseCurrency
       {
-         // Needs a selected currency, since SelectedItem is dereferenced directly.
-         get { return currencyComboBox.SelectedItem.ToString(); }
+         // With no currency selected it is empty, which the database refuses.
+         get { return Convert.ToString(currencyComboBox.SelectedItem); }
       }
 
       protected override void Dispose(bool disposing)
