@@ -53,15 +53,16 @@ namespace PELRILOR.Client
             // instead of throwing.
             try
             {
-                string id = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\VELVAVEL\HB 2.0")
-                    .GetValue("ProductCode") as string;
+                string id;
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\VELVAVEL\HB 2.0"))
+                    id = key.GetValue("ProductCode") as string;
 
                 if (id != null)
                 {
-                    Int32 num =
-                        (Int32)Registry.LocalMachine.OpenSubKey(
-                            String.Format(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{0}", id))
-                        .GetValue("Version", 0);
+                    Int32 num;
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(
+                            String.Format(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{0}", id)))
+                        num = (Int32)key.GetValue("Version", 0);
 
                     // The packed DWORD holds major in the top byte, minor in the next byte and
                     // build in the low 16 bits; build stays 0. Example: 0x0A020005 gives 10.2.0.5.

@@ -26,7 +26,8 @@ namespace PELRILOR.Client.Forms
       InitializeComponent();
 
       // Retries sign-in after any ordinary error. HBException, which is also thrown when either
-      // dialog is cancelled, leaves the constructor, so the window is never built.
+      // dialog is cancelled, leaves the constructor, so the window is never built. Either way the
+      // connection opened on the way is closed.
       while(true)
       {
         try
@@ -42,10 +43,12 @@ namespace PELRILOR.Client.Forms
         }
         catch(HBException)
         {
+          if(this._hb_connect!=null) this._hb_connect.Dispose();
           throw;
         }
         catch(Exception exc)
         {
+          if(this._hb_connect!=null) this._hb_connect.Dispose();
           MessageBox.Show(exc.Message,Program.Logo,MessageBoxButtons.OK,MessageBoxIcon.Error);
         }
       }
