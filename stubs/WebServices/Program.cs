@@ -97,7 +97,9 @@ namespace HB.WebServices
                 }
                 Console.WriteLine("{0} {1} -> {2}", lines[0].Split(' ')[0], target, status);
                 var bytes = Encoding.UTF8.GetBytes(answer);
-                Write(stream, string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
+                // Mono's client reads Proxy-Connection, not Connection, from a proxy; without it, it
+                // sends the next request on this closed connection now and then.
+                Write(stream, string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n",
                     status, status == 200 ? "OK" : status == 404 ? "Not Found" : "Internal Server Error", contentType, bytes.Length));
                 stream.Write(bytes, 0, bytes.Length);
             }
