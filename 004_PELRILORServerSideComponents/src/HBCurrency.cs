@@ -158,14 +158,7 @@ namespace PELRILOR.ServerSideComponents
 
             // The currency account is looked up before the first leg, so an unknown name writes
             // nothing.
-            using (OleDbCommand command = _connect.CreateCommand())
-            {
-                command.CommandText =
-                    @"SELECT COUNT(*) FROM accounts WHERE (is_group = 0) AND (name_ LIKE '2.%') AND (describe_ = ?)";
-                command.Parameters.AddWithValue("?", currencyName);
-                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
-                    throw new HBException("Не удалось добавить запись");
-            }
+            _CheckCurrencyAccount(currencyName);
 
             // покупка
             using (OleDbCommand command = _connect.CreateCommand())
@@ -230,14 +223,7 @@ namespace PELRILOR.ServerSideComponents
 
             // The destination account is looked up before the first leg, so an unknown name writes
             // nothing.
-            using (OleDbCommand command = _connect.CreateCommand())
-            {
-                command.CommandText =
-                    @"SELECT COUNT(*) FROM accounts WHERE (is_group = 0) AND (name_ LIKE '2.%') AND (describe_ = ?)";
-                command.Parameters.AddWithValue("?", destCurrencyName);
-                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
-                    throw new HBException("Не удалось добавить запись");
-            }
+            _CheckCurrencyAccount(destCurrencyName);
 
             // обмениваем - покупка/продажа
 
@@ -478,6 +464,19 @@ namespace PELRILOR.ServerSideComponents
         #endregion Implementation of IEnumerable members
 
         #region Private methods
+
+        // Throws when no currency account has the given name.
+        private void _CheckCurrencyAccount(string currencyName)
+        {
+            using (OleDbCommand command = _connect.CreateCommand())
+            {
+                command.CommandText =
+                    @"SELECT COUNT(*) FROM accounts WHERE (is_group = 0) AND (name_ LIKE '2.%') AND (describe_ = ?)";
+                command.Parameters.AddWithValue("?", currencyName);
+                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
+                    throw new HBException("Не удалось добавить запись");
+            }
+        }
 
         /// <summary>
         /// Получает журнал операции с валютой
