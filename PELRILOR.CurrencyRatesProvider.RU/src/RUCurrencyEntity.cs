@@ -17,7 +17,7 @@ namespace PELRILOR.CurrencyRatesProvider.RU
         {
             // QuotName joins the unit count with the trimmed name, so Vnom 100 and Vname "Yen"
             // give "100 Yen".
-            var cur = new RUCurrencyEntity
+            return new RUCurrencyEntity
                           {
                               Id = Convert.ToInt32(row["VnumCode"]), 
                               QuotName = string.Format("{0} {1}", row["Vnom"], ((string)row["Vname"]).Trim()), 
@@ -28,7 +28,6 @@ namespace PELRILOR.CurrencyRatesProvider.RU
                               Name = ((string)row["Vname"]).Trim(), 
                               NameEn = ((string)row["VEngname"]).Trim(),
                           };
-            return cur;
         }
 
         public int Id { get; private set; }
