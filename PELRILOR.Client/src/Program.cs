@@ -28,20 +28,20 @@ namespace PELRILOR.Client
             catch (HBException)
             {
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                string __str = String.Empty;
+                string trace = String.Empty;
                 // Walks the InnerException chain so every nested cause lands in the trace file.
-                for (Exception ex3 = ex2; ex3 != null; ex3 = ex3.InnerException)
+                for (Exception cause = ex; cause != null; cause = cause.InnerException)
                 {
-                    __str += String.Format("Exception {0}: {1}{2} Stack trace:{2}{3}{2}{2}", ex3.GetType().Name, ex3.Message, Environment.NewLine, ex3.StackTrace);
+                    trace += String.Format("Exception {0}: {1}{2} Stack trace:{2}{3}{2}{2}", cause.GetType().Name, cause.Message, Environment.NewLine, cause.StackTrace);
                 }
                 File.WriteAllText(
                     String.Format(
                         "{0}\\TRACE_{1}.trc",
                         Environment.CurrentDirectory,
                         DateTime.Now.ToString("yyyyMMddHHmmss")),
-                    __str);
+                    trace);
                 // Rethrow keeps the original stack after the trace file is written.
                 throw;
             }
@@ -59,15 +59,15 @@ namespace PELRILOR.Client
 
                 if (id != null)
                 {
-                    Int32 num;
+                    Int32 packed;
                     using (RegistryKey key = Registry.LocalMachine.OpenSubKey(
                             String.Format(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{0}", id)))
-                        num = (Int32)key.GetValue("Version", 0);
+                        packed = (Int32)key.GetValue("Version", 0);
 
                     // The packed DWORD holds major in the top byte, minor in the next byte and
                     // build in the low 16 bits; build stays 0. Example: 0x0A020005 gives 10.2.0.5.
-                    if (num != 0) return new Version(
-                            (num >> 24) & 0xFF, (num >> 16) & 0xFF, 0, num & 0xFFFF);
+                    if (packed != 0) return new Version(
+                            (packed >> 24) & 0xFF, (packed >> 16) & 0xFF, 0, packed & 0xFFFF);
                 }
             }
             catch (Exception)
