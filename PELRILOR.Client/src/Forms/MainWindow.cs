@@ -450,11 +450,11 @@ namespace PELRILOR.Client.Forms
         {
           using(System.IO.StreamReader reader=new System.IO.StreamReader(instream))
           {
-            System.Xml.XmlDocument dt=new System.Xml.XmlDocument();
+            System.Xml.XmlDocument answer=new System.Xml.XmlDocument();
             // No external resources are resolved while the response is loaded.
-            dt.XmlResolver=null;
-            dt.Load(instream);
-            if(dt.DocumentElement.Name!="counter") return; // server error
+            answer.XmlResolver=null;
+            answer.Load(instream);
+            if(answer.DocumentElement.Name!="counter") return; // server error
           }
         }
       }

@@ -28,8 +28,7 @@ namespace PELRILOR.Client.Controls.Inside
          findTextBox.SelectionStart = findTextBox.Text.Length;
          if (comboBox.FindForm() != null && comboBox.IsHandleCreated)
          {
-            Point location = comboBox.PointToScreen(new Point(0, comboBox.Height));
-            Location = location;
+            Location = comboBox.PointToScreen(new Point(0, comboBox.Height));
             Width = Math.Max(Width, comboBox.Width);
          }
          FillItems();
