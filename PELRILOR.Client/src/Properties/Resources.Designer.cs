@@ -1,8 +1,8 @@
 namespace PELRILOR.Client.Properties
 {
     /// <summary>
-    /// Strongly typed access to the client's images (src/Properties/Resources.resx). The art of the
-    /// original program is not at hand: each image is a blank placeholder of the same name.
+    /// Strongly typed access to the client's images (src/Properties/Resources.resx). Each image
+    /// is a blank placeholder of the same name.
     /// </summary>
     internal static class Resources
     {

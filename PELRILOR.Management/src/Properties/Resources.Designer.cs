@@ -1,8 +1,8 @@
 namespace PELRILOR.Management.Properties
 {
     /// <summary>
-    /// Strongly typed access to the snap-in's images (src/Properties/Resources.resx). The art of
-    /// the original is not at hand: each image is a blank placeholder of the same name.
+    /// Strongly typed access to the snap-in's images (src/Properties/Resources.resx). Each image
+    /// is a blank placeholder of the same name.
     /// </summary>
     internal static class Resources
     {
