@@ -348,12 +348,12 @@ namespace PELRILOR.ServerSideComponents
                 command.Parameters.AddWithValue("?", name);
 
                 // если не добавили, бежим дальше, если возникнут ошибки - разбираться
-                if (Convert.ToInt32(command.ExecuteNonQuery()) == 0)
+                if (command.ExecuteNonQuery() == 0)
                 {
                     // The command is reused, so the name parameter bound above still fills this
                     // "?".
                     command.CommandText = "INSERT INTO accounts (name_, describe_, is_group) VALUES ('2.1', ?, 0)";
-                    if (Convert.ToInt32(command.ExecuteNonQuery()) == 0)
+                    if (command.ExecuteNonQuery() == 0)
                         throw new HBException("Не удалось добавить наименование валюты");
                 }
             }
@@ -369,7 +369,7 @@ namespace PELRILOR.ServerSideComponents
                 command.CommandText = @"DELETE FROM accounts WHERE (name_ LIKE '2.%') AND (describe_ = ?)";
                 command.Parameters.AddWithValue("?", name);
 
-                if (Convert.ToInt32(command.ExecuteNonQuery()) == 0)
+                if (command.ExecuteNonQuery() == 0)
                     throw new HBException("Не могу удалить наименование валюты");
             }
         }
@@ -390,7 +390,7 @@ namespace PELRILOR.ServerSideComponents
                 command.Parameters.AddWithValue("?", oldName);
                 command.Parameters.AddWithValue("?", oldName);
 
-                if (Convert.ToInt32(command.ExecuteNonQuery()) == 0)
+                if (command.ExecuteNonQuery() == 0)
                     throw new HBException("Не удалось изменить наименование валюты");
             }
         }

@@ -187,7 +187,7 @@ namespace PELRILOR.ServerSideComponents
                 comm.Parameters.AddWithValue("?", newName);
                 comm.Parameters.AddWithValue("?", oldName);
 
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                     throw new HBException("Не удалось изменить наименование депозита");
             }
         }

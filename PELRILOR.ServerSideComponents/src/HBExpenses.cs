@@ -214,13 +214,13 @@ namespace PELRILOR.ServerSideComponents
 
                 // Fallback when the select produced no row; it reuses the same single parameter
                 // for the fixed code '20.1'.
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                 {
                     comm.CommandText = 
                         "INSERT INTO accounts (name_, describe_, is_group) " +
                         " VALUES ('20.1', ?, -1)";
 
-                    if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                    if (comm.ExecuteNonQuery() == 0)
                     {
                         throw new HBException("Не удалось добавить группу расходов");
                     }
@@ -243,7 +243,7 @@ namespace PELRILOR.ServerSideComponents
                 comm.Parameters.AddWithValue("?", newName);
                 comm.Parameters.AddWithValue("?", oldName);
 
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                 {
                     throw new HBException("Не удалось изменить группу расходов");
                 }
@@ -270,7 +270,7 @@ namespace PELRILOR.ServerSideComponents
 
                 comm.Parameters.AddWithValue("?", expensesType);
 
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                 {
                     throw new HBException("Не удалось удалить группу расходов");
                 }
@@ -317,7 +317,7 @@ namespace PELRILOR.ServerSideComponents
                 comm.Parameters.AddWithValue("?", expensesName);
                 comm.Parameters.AddWithValue("?", expensesType);
 
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                 {
                     using (OleDbCommand comm1 = _connection.CreateCommand())
                     {
@@ -332,7 +332,7 @@ namespace PELRILOR.ServerSideComponents
                         comm1.Parameters.AddWithValue("?", expensesName);
                         comm1.Parameters.AddWithValue("?", expensesType);
 
-                        if (Convert.ToInt32(comm1.ExecuteNonQuery()) == 0)
+                        if (comm1.ExecuteNonQuery() == 0)
                         {
                             throw new HBException("Не удалось добавить наименование расходов");
                         }
@@ -357,7 +357,7 @@ namespace PELRILOR.ServerSideComponents
                 comm.Parameters.AddWithValue("?", newName);
                 comm.Parameters.AddWithValue("?", oldName);
 
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                 {
                     throw new HBException("Не удалось изменить наименование расходов");
                 }
@@ -379,7 +379,7 @@ namespace PELRILOR.ServerSideComponents
 
                 comm.Parameters.AddWithValue("?", expensesName);
 
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                 {
                     throw new HBException("Не удалось удалить наименование расходов");
                 }
@@ -415,7 +415,7 @@ namespace PELRILOR.ServerSideComponents
                 comm.Parameters.AddWithValue("?", expensesNameSource);
                 comm.Parameters.AddWithValue("?", expensesNameDest);
 
-                if (Convert.ToInt32(comm.ExecuteNonQuery()) == 0)
+                if (comm.ExecuteNonQuery() == 0)
                 {
                     throw new HBException("Не удалось объединить записи");
                 }

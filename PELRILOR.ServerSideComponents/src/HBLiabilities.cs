@@ -114,7 +114,7 @@ namespace PELRILOR.ServerSideComponents
             using (OleDbCommand _cmd = _connect.CreateCommand())
             {
                 _cmd.CommandText = "SELECT @@IDENTITY";
-                return (decimal)Convert.ToInt32(_cmd.ExecuteScalar());
+                return Convert.ToInt32(_cmd.ExecuteScalar());
             }
         }
 
@@ -172,7 +172,7 @@ namespace PELRILOR.ServerSideComponents
             using (OleDbCommand _cmd = _connect.CreateCommand())
             {
                 _cmd.CommandText = "SELECT @@IDENTITY";
-                return (decimal)Convert.ToInt32(_cmd.ExecuteScalar());
+                return Convert.ToInt32(_cmd.ExecuteScalar());
             }
         }
 
@@ -330,7 +330,7 @@ namespace PELRILOR.ServerSideComponents
                     WHERE (is_group=0) AND (name_ LIKE '{0}.%')"
                     , contractorType == LiabilityOperation.Debt ? "6" : "7");
                 _cmd.Parameters.AddWithValue("?", name);
-                if (Convert.ToInt32(_cmd.ExecuteNonQuery()) == 0)
+                if (_cmd.ExecuteNonQuery() == 0)
                 {
                     throw new HBException(string.Format("Не удалось добавить {0}."
                         , contractorType == LiabilityOperation.Debt ? "дебитора" : "кредитора"));
@@ -364,7 +364,7 @@ namespace PELRILOR.ServerSideComponents
                     , contractorType == LiabilityOperation.Debt ? "6" : "7");
                 _cmd.Parameters.AddWithValue("?", newName);
                 _cmd.Parameters.AddWithValue("?", oldName);
-                if (Convert.ToInt32(_cmd.ExecuteNonQuery()) == 0)
+                if (_cmd.ExecuteNonQuery() == 0)
                 {
                     throw new HBException(string.Format("Не удалось изменить {0}."
                         , contractorType == LiabilityOperation.Debt ? "дебитора" : "кредитора"));
@@ -392,7 +392,7 @@ namespace PELRILOR.ServerSideComponents
                         (accounts.describe_=?)"
                     , contractorType == LiabilityOperation.Debt ? "6" : "7");
                 _cmd.Parameters.AddWithValue("?", name);
-                if (Convert.ToInt32(_cmd.ExecuteNonQuery()) == 0)
+                if (_cmd.ExecuteNonQuery() == 0)
                 {
                     throw new HBException(string.Format("Не удалось удалить {0}."
                         , contractorType == LiabilityOperation.Debt ? "дебитора" : "кредитора"));

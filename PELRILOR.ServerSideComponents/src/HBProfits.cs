@@ -200,7 +200,7 @@ namespace PELRILOR.ServerSideComponents
 
                 // Every non-group '30.' account with the old description is renamed; zero matches
                 // count as failure.
-                if (Convert.ToInt32(cmd.ExecuteNonQuery()) == 0)
+                if (cmd.ExecuteNonQuery() == 0)
                 {
                     throw new HBException("Не удалось изменить наименование дохода");
                 }
@@ -219,7 +219,7 @@ namespace PELRILOR.ServerSideComponents
 
                 // Only the category row is deleted; the database refuses it while transactions
                 // still reference its code.
-                if (Convert.ToInt32(cmd.ExecuteNonQuery()) == 0)
+                if (cmd.ExecuteNonQuery() == 0)
                 {
                     throw new HBException("Не удалось удалить наименование дохода");
                 }
