@@ -465,7 +465,6 @@ namespace PELRILOR.ServerSideComponents
 
         private IDataReader _GetData(DateTime? startDate, DateTime? endDate)
         {
-            IDataReader _retValue;
             using (OleDbCommand _cmd = _connect.CreateCommand())
             {
                 // Four UNION ALL branches label each record by the sides its accounts sit on.
@@ -547,9 +546,8 @@ namespace PELRILOR.ServerSideComponents
                 // Bound in the same order as the optional "?" markers, start date first.
                 if (startDate.HasValue) _cmd.Parameters.AddWithValue("?", startDate).OleDbType = OleDbType.Date;
                 if (endDate.HasValue) _cmd.Parameters.AddWithValue("?", endDate).OleDbType = OleDbType.Date;
-                _retValue = _cmd.ExecuteReader();
+                return _cmd.ExecuteReader();
             }
-            return _retValue;
         }
         #region IHBReportProvider Members
 

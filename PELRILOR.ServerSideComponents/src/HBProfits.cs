@@ -259,8 +259,6 @@ namespace PELRILOR.ServerSideComponents
         /// </summary>
         private IDataReader _GetProfits(DateTime? startDate, DateTime? endDate)
         {
-            IDataReader rdr = null;
-
             using (OleDbCommand cmd = _connect.CreateCommand())
             {
                 // The date filter is written out twice, once for each OR branch (currency '1' and
@@ -302,10 +300,8 @@ namespace PELRILOR.ServerSideComponents
                     cmd.Parameters.AddWithValue("?", endDate);
                 }
 
-                rdr = cmd.ExecuteReader();
+                return cmd.ExecuteReader();
             }
-
-            return rdr;
         }
 
         #region IHBReportProvider Members
