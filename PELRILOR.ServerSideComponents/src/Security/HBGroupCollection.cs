@@ -19,9 +19,9 @@ namespace PELRILOR.ServerSideComponents.Security
         /// </summary>
         public static HBGroupCollection CreateHBGroupCollection(OleDbConnection connection)
         {
-            HBGroupCollection o = new HBGroupCollection();
-            o.InitializeComponent(connection);
-            return o;
+            HBGroupCollection collection = new HBGroupCollection();
+            collection.InitializeComponent(connection);
+            return collection;
         }
 
         private void InitializeComponent(OleDbConnection connection)

@@ -20,9 +20,9 @@ namespace PELRILOR.ServerSideComponents.Security
         /// </summary>
         public static HBTablespaceCollection CreateHBTablespaceCollection(OleDbConnection connection)
         {
-            HBTablespaceCollection o = new HBTablespaceCollection();
-            o.InitializeComponent(connection);
-            return o;
+            HBTablespaceCollection collection = new HBTablespaceCollection();
+            collection.InitializeComponent(connection);
+            return collection;
         }
 
         private void InitializeComponent(OleDbConnection connection)

@@ -56,14 +56,14 @@ namespace PELRILOR.ServerSideComponents.Security
 		{
 			try
 			{
-				using (OleDbCommand updUser = _sys_connect.CreateCommand())
+				using (OleDbCommand delUser = _sys_connect.CreateCommand())
 				{
-					updUser.CommandText = "DELETE FROM USERS WHERE (TYPE = 0) AND (NAME = ?) AND (NAME <> 'ADMIN')";
-					updUser.Parameters.AddWithValue("?", name.ToUpper());
+					delUser.CommandText = "DELETE FROM USERS WHERE (TYPE = 0) AND (NAME = ?) AND (NAME <> 'ADMIN')";
+					delUser.Parameters.AddWithValue("?", name.ToUpper());
 					// Zero affected rows means the name is missing, belongs to a group row (TYPE
 					// 1) or is ADMIN. All three give the same message, and it is not wrapped by
 					// the catch below.
-					if (updUser.ExecuteNonQuery() == 0)
+					if (delUser.ExecuteNonQuery() == 0)
 					{
 						throw new HBException(String.Format("Не удалось удалить пользователя {0}", name.ToUpper()));
 					}
