@@ -78,13 +78,11 @@ namespace PELRILOR.ServerSideComponents.Reports
 
         public System.Collections.IEnumerable GetOlapData()
         {
-            System.Data.IDataReader rdr = null;
-
             using (OleDbCommand cmd = _connection.CreateCommand())
             {
-                string year = string.Empty;
-                string month = string.Empty;
-                string calendarX = string.Empty;
+                string fields = string.Empty;
+                string group_by_fields = string.Empty;
+                string calendar = string.Empty;
 
                 // Only Month, Quarter and Year are handled; any other level leaves both strings
                 // empty, so the query returns only currency and balance with no date breakdown.
@@ -94,28 +92,28 @@ namespace PELRILOR.ServerSideComponents.Reports
                         {
                             // These aliases must match the names returned by RowFields for the
                             // same level, or the OLAP consumer cannot find its row fields.
-                            year = ",datepart('yyyy', date_) AS [Год], datepart('q', date_) AS [Квартал], datepart('m', date_) AS [Месяц], datepart('d', date_) AS [День]";
-                            month = ",datepart('yyyy', date_), datepart('q', date_), datepart('m', date_)";
+                            fields = ",datepart('yyyy', date_) AS [Год], datepart('q', date_) AS [Квартал], datepart('m', date_) AS [Месяц], datepart('d', date_) AS [День]";
+                            group_by_fields = ",datepart('yyyy', date_), datepart('q', date_), datepart('m', date_)";
                             break;
                         }
                     case HBOlapDetailLevel.Quarter:
                         {
 
-                            year = ",datepart('yyyy', date_) AS [Год], datepart('q', date_) AS [Квартал]";
-                            month = ",datepart('yyyy', date_), datepart('q', date_)";
+                            fields = ",datepart('yyyy', date_) AS [Год], datepart('q', date_) AS [Квартал]";
+                            group_by_fields = ",datepart('yyyy', date_), datepart('q', date_)";
                             break;
                         }
                     case HBOlapDetailLevel.Year:
                         {
-                            year = ",datepart('yyyy', date_) AS [Год]";
-                            month = ",datepart('yyyy', date_)";
+                            fields = ",datepart('yyyy', date_) AS [Год]";
+                            group_by_fields = ",datepart('yyyy', date_)";
                             break;
                         }
                 }
 
                 // Keeps only the four columns used by the union inside the main query, so the
                 // calendar rows line up column for column with transactions_log.
-                string expr = "SELECT date_,credit,debit,sum_ FROM ({0})";
+                string select_calendar = "SELECT date_,credit,debit,sum_ FROM ({0})";
 
                 HBReporterHelper helper = new HBReporterHelper();
 
@@ -124,7 +122,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                 // The calendar rows are added as zero-effect entries so that every day in the
                 // range has a row, and the running sum then yields a balance for days with no
                 // transactions.
-                calendarX = string.Format(expr, helper.CreateCalendar(
+                calendar = string.Format(select_calendar, helper.CreateCalendar(
                     _start_date,
                     _end_date,
                     "(credit LIKE '2.%') AND (debit LIKE '30.%') OR (credit = '1') AND (debit LIKE '30.%')"));
@@ -162,9 +160,9 @@ namespace PELRILOR.ServerSideComponents.Reports
                     (_start_date != null) ? "(date_ >= ?)" : string.Empty,
                     (_start_date != null && _end_date != null) ? " AND " : string.Empty,
                     (_end_date != null) ? "(date_ <= ?)" : string.Empty,
-                    year,
-                    month,
-                    calendarX);
+                    fields,
+                    group_by_fields,
+                    calendar);
 
                 // Parameters are positional, so they must be added in the same order as the
                 // placeholders in the WHERE clause: start date first, then end date.
@@ -179,10 +177,8 @@ namespace PELRILOR.ServerSideComponents.Reports
 
                 // The reader is returned open after the command is disposed; the caller owns it
                 // through the returned collection and must release it.
-                rdr = cmd.ExecuteReader();
+                return new HBDataRecordCollection(cmd.ExecuteReader());
             }
-
-            return new HBDataRecordCollection(rdr);
         }
         #endregion
 
