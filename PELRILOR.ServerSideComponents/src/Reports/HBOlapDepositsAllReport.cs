@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data.OleDb;
 using System.EnterpriseServices;
 using System.Runtime.InteropServices;
-using Microsoft.CSharp;
 
 namespace PELRILOR.ServerSideComponents.Reports
 {
@@ -91,13 +90,13 @@ namespace PELRILOR.ServerSideComponents.Reports
 
             using (OleDbCommand command = _connection.CreateCommand())
             {
-                string factDataSubQuery = @"SELECT date_,credit,debit,sum_ FROM ({0})";
-                HBReporterHelper reporter = new HBReporterHelper();
-                reporter.Connection = _connection;
+                string selectCalendar = @"SELECT date_,credit,debit,sum_ FROM ({0})";
+                HBReporterHelper helper = new HBReporterHelper();
+                helper.Connection = _connection;
                 // The calendar rows from CreateCalendar are UNIONed into both fact branches as
                 // {6}. They must keep the column order date_, credit, debit, sum_ so that credit
                 // lands in deposit_id and debit in currency_id.
-                string tmpFactDataSubQuery = string.Format(factDataSubQuery, reporter.CreateCalendar(_start_date, _end_date, "(debit LIKE '2.%') AND (credit LIKE '3.%') OR (debit = '1') AND (credit LIKE '3.%')"));
+                string calendar = string.Format(selectCalendar, helper.CreateCalendar(_start_date, _end_date, "(debit LIKE '2.%') AND (credit LIKE '3.%') OR (debit = '1') AND (credit LIKE '3.%')"));
                 // Each deposit/currency group's balance is its own period total plus the sum of
                 // all earlier groups' totals, joined on an earlier date with the same deposit and
                 // currency. Example: year totals 100, 50, -30 give balances 100, 150, 120.
@@ -182,7 +181,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                     _end_date.HasValue ? "(date_ <= ?)" : string.Empty, //3
                     additionalColumns, //4
                     dateGrouping, //5
-                    tmpFactDataSubQuery); //6
+                    calendar); //6
 
                 if (_start_date.HasValue)
                     command.Parameters.AddWithValue("?", _start_date);

@@ -62,7 +62,7 @@ namespace PELRILOR.ServerSideComponents.Reports
         /// <returns>сводный набор данных ROLAP-куба</returns>
         public System.Collections.IEnumerable GetOlapData()
         {
-            using (OleDbCommand Command = _connection.CreateCommand())
+            using (OleDbCommand command = _connection.CreateCommand())
             {
                 string fields = string.Empty;
                 string group_by_fields = string.Empty;
@@ -87,9 +87,9 @@ namespace PELRILOR.ServerSideComponents.Reports
                 // Calendar rows are projected as date_, credit, debit, sum_ to fill the
                 // deposit_id, currency_id slots of the UNION ALL: credit lands in deposit_id and
                 // debit in currency_id.
-                string deposit_sql = "SELECT date_,credit,debit,sum_ FROM ({0})";
+                string select_calendar = "SELECT date_,credit,debit,sum_ FROM ({0})";
                
-                string sql = string.Format(deposit_sql,
+                string calendar = string.Format(select_calendar,
                     new HBReporterHelper
                     { 
                         Connection = _connection
@@ -98,7 +98,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                 // The accounts table is joined twice, once for the currency name and once, as
                 // accounts_1, for the deposit name. A row whose currency or deposit id has no
                 // account is dropped by the inner joins.
-                Command.CommandText = string.Format(@"
+                command.CommandText = string.Format(@"
                     SELECT 
                         SUM(derivedtbl_1.sum_) AS [Итого], 
                         accounts_1.describe_ AS [Депозит], 
@@ -124,17 +124,17 @@ namespace PELRILOR.ServerSideComponents.Reports
                     _end_date.HasValue ? "(date_ <= ?)" : string.Empty,
                     fields,
                     group_by_fields,
-                    sql);              
+                    calendar);              
 
                 // Parameters are positional; the start date goes first because its '?' comes first
                 // in the WHERE text.
                 if (_start_date.HasValue)
-                    Command.Parameters.AddWithValue("?", _start_date).OleDbType = OleDbType.Date;
+                    command.Parameters.AddWithValue("?", _start_date).OleDbType = OleDbType.Date;
 
                 if (_end_date.HasValue)
-                    Command.Parameters.AddWithValue("?", _end_date).OleDbType = OleDbType.Date;
+                    command.Parameters.AddWithValue("?", _end_date).OleDbType = OleDbType.Date;
 
-                return new HBDataRecordCollection(Command.ExecuteReader());
+                return new HBDataRecordCollection(command.ExecuteReader());
             }
         }
 

@@ -87,27 +87,27 @@ namespace PELRILOR.ServerSideComponents.Reports
 			{
 				// For any level other than Year, Quarter or Month these stay empty, so the query
 				// then groups only by expense type, name and currency, with no date columns.
-				string year_part = string.Empty;
-				string year_row = string.Empty;
+				string fields = string.Empty;
+				string group_by_fields = string.Empty;
 
 				switch (DetailLevel)
 				{
 					case HBOlapDetailLevel.Month:
-						// Each date column here must also appear in year_row, because the SELECT
+						// Each date column here must also appear in group_by_fields, because the SELECT
 						// and GROUP BY lists have to match.
-						year_part = @",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал], datepart('m', derivedtbl_1.date_) AS [Месяц]";
+						fields = @",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал], datepart('m', derivedtbl_1.date_) AS [Месяц]";
 
-						year_row = @",datepart('yyyy', derivedtbl_1.date_), datepart('q', derivedtbl_1.date_), datepart('m', derivedtbl_1.date_)";
+						group_by_fields = @",datepart('yyyy', derivedtbl_1.date_), datepart('q', derivedtbl_1.date_), datepart('m', derivedtbl_1.date_)";
 						break;
 					case HBOlapDetailLevel.Quarter:
-						year_part = @",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал]";
+						fields = @",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал]";
 
-						year_row = @",datepart('yyyy', derivedtbl_1.date_), datepart('q', derivedtbl_1.date_)";
+						group_by_fields = @",datepart('yyyy', derivedtbl_1.date_), datepart('q', derivedtbl_1.date_)";
 						break;
 					case HBOlapDetailLevel.Year:
-						year_part = @",datepart('yyyy', derivedtbl_1.date_) AS [Год]";
+						fields = @",datepart('yyyy', derivedtbl_1.date_) AS [Год]";
 
-						year_row = @",datepart('yyyy', derivedtbl_1.date_)";
+						group_by_fields = @",datepart('yyyy', derivedtbl_1.date_)";
 						break;
 				}
 
@@ -161,7 +161,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 					_start_date.HasValue ? "(date_ >= ?)" : string.Empty,
 					_start_date.HasValue && _end_date.HasValue ? " AND " : string.Empty,
 					_end_date.HasValue ? "(date_ <= ?)" : string.Empty,
-					year_part, year_row, calendar);
+					fields, group_by_fields, calendar);
 
 
 				// OLE DB binds "?" by position, so the parameters are added in the order the

@@ -30,9 +30,9 @@ namespace PELRILOR.ServerSideComponents.Reports
 
         public static HBOlapProfitsReport CreateOlapProfitsReport(OleDbConnection connection, HBOlapDetailLevel level, DateTime? startDate, DateTime? endDate)
         {
-            HBOlapProfitsReport _olap_profits_report = new HBOlapProfitsReport();
-            _olap_profits_report.InitializeComponent(connection, level, startDate, endDate);
-            return _olap_profits_report;
+            HBOlapProfitsReport olapProfitsReport = new HBOlapProfitsReport();
+            olapProfitsReport.InitializeComponent(connection, level, startDate, endDate);
+            return olapProfitsReport;
         }
 
         private void InitializeComponent(OleDbConnection connection, HBOlapDetailLevel level, DateTime? startDate, DateTime? endDate)
@@ -48,41 +48,41 @@ namespace PELRILOR.ServerSideComponents.Reports
 
         public System.Collections.IEnumerable GetOlapData()
         {
-            string year;
+            string fields;
             string groupby;
-            using (OleDbCommand _cmd = _connection.CreateCommand())
+            using (OleDbCommand command = _connection.CreateCommand())
             {
-                year = string.Empty;
+                fields = string.Empty;
                 groupby = string.Empty;
                 // SELECT and GROUP BY fragments must list the same datepart expressions; any
                 // column added to one must be added to the other or the grouped query fails.
                 switch (DetailLevel)
                 {
                     case HBOlapDetailLevel.Month:
-                        year = ",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал], datepart('m', derivedtbl_1.date_) AS [Месяц]";
+                        fields = ",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал], datepart('m', derivedtbl_1.date_) AS [Месяц]";
                         groupby = ",datepart('yyyy', derivedtbl_1.date_), datepart('q', derivedtbl_1.date_), datepart('m', derivedtbl_1.date_)";
                         break;
                     case HBOlapDetailLevel.Quarter:
-                        year = ",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал]";
+                        fields = ",datepart('yyyy', derivedtbl_1.date_) AS [Год], datepart('q', derivedtbl_1.date_) AS [Квартал]";
                         groupby = ",datepart('yyyy', derivedtbl_1.date_), datepart('q', derivedtbl_1.date_)";
                         break;
                     case HBOlapDetailLevel.Year:
-                        year = ",datepart('yyyy', derivedtbl_1.date_) AS [Год]";
+                        fields = ",datepart('yyyy', derivedtbl_1.date_) AS [Год]";
                         groupby = ",datepart('yyyy', derivedtbl_1.date_)";
                         break;
                 }
-                string _select_calendar = @"SELECT date_,credit,debit,sum_ FROM ({0})";
+                string select_calendar = @"SELECT date_,credit,debit,sum_ FROM ({0})";
                 HBReporterHelper helper = new HBReporterHelper();
                 helper.Connection = _connection;
                 // The calendar rows come from the same income filter as the main query below, so
                 // both UNION ALL branches draw on the same income accounts; change one filter and
                 // the other must change with it.
-                _select_calendar = string.Format(_select_calendar, helper.CreateCalendar(_start_date, _end_date, @"(debit LIKE '30.%') AND (credit = '1') OR (debit LIKE '30.%') AND (credit LIKE '2.%')"));
+                select_calendar = string.Format(select_calendar, helper.CreateCalendar(_start_date, _end_date, @"(debit LIKE '30.%') AND (credit = '1') OR (debit LIKE '30.%') AND (credit LIKE '2.%')"));
 
                 // Placeholders: {0}-{3} build an optional WHERE on date_, {4} adds the period
                 // columns to SELECT, {5} adds the same expressions to GROUP BY, and {6} is the
                 // calendar subquery joined by UNION ALL.
-                _cmd.CommandText = string.Format(@"
+                command.CommandText = string.Format(@"
                     SELECT 
                         accounts.describe_ AS [Наименование дохода], 
                         accounts_1.describe_ AS [Валюта],
@@ -110,16 +110,16 @@ namespace PELRILOR.ServerSideComponents.Reports
                     , _start_date.HasValue ? "(date_ >= ?)" : string.Empty
                     , _start_date.HasValue && _end_date.HasValue ? " AND " : string.Empty
                     , _end_date.HasValue ? "(date_ <= ?)" : string.Empty
-                    , year
+                    , fields
                     , groupby
-                    , _select_calendar);
+                    , select_calendar);
                 // Start date is added before end date to match the order of the "?" markers in the
                 // WHERE clause; with only one bound set, only one parameter is added.
-                if (_start_date.HasValue) _cmd.Parameters.AddWithValue("?", _start_date).OleDbType = OleDbType.Date;
-                if (_end_date.HasValue) _cmd.Parameters.AddWithValue("?", _end_date).OleDbType = OleDbType.Date;
+                if (_start_date.HasValue) command.Parameters.AddWithValue("?", _start_date).OleDbType = OleDbType.Date;
+                if (_end_date.HasValue) command.Parameters.AddWithValue("?", _end_date).OleDbType = OleDbType.Date;
                 // The reader is handed to the collection before the command is disposed, so the
                 // collection must read rows while the connection stays open.
-                return new HBDataRecordCollection(_cmd.ExecuteReader());
+                return new HBDataRecordCollection(command.ExecuteReader());
             }
         }
 

@@ -61,7 +61,7 @@ namespace PELRILOR.ServerSideComponents.Reports
         /// <returns>сводный набор данных ROLAP-куба</returns>
         public System.Collections.IEnumerable GetOlapData()
         {
-            using (OleDbCommand Command = _connection.CreateCommand())
+            using (OleDbCommand command = _connection.CreateCommand())
             {
                 string fields = string.Empty;
                 string group_by_fields = string.Empty;
@@ -86,8 +86,8 @@ namespace PELRILOR.ServerSideComponents.Reports
                 // The calendar rows from CreateCalendar are projected to date_, credit, debit,
                 // sum_ so they line up column by column with the profit branch of the UNION ALL
                 // below, which selects date_, currency_id, profit_name_id, sum_.
-                string profits_sql = "SELECT date_,credit,debit,sum_ FROM ({0})";
-                string profit_sql = string.Format(profits_sql,
+                string select_profits_calendar = "SELECT date_,credit,debit,sum_ FROM ({0})";
+                string profits_calendar = string.Format(select_profits_calendar,
                     new HBReporterHelper
                     {
                         Connection = _connection
@@ -96,8 +96,8 @@ namespace PELRILOR.ServerSideComponents.Reports
 
                 // Same shape as the expense branch below: date_, debit, credit, type prefix, sum_.
                 // The type prefix keeps credit up to its second dot, e.g. '20.3.7' gives '20.3'.
-                string expenses_sql = "SELECT date_,debit,credit,LEFT(credit,InStr(InStr(credit,'.')+1,credit,'.')-1) AS expemses_type_id,sum_ FROM ({0})";
-                string expense_sql = string.Format(expenses_sql,
+                string select_expenses_calendar = "SELECT date_,debit,credit,LEFT(credit,InStr(InStr(credit,'.')+1,credit,'.')-1) AS expemses_type_id,sum_ FROM ({0})";
+                string expenses_calendar = string.Format(select_expenses_calendar,
                     new HBReporterHelper
                     {
                         Connection = _connection
@@ -106,7 +106,7 @@ namespace PELRILOR.ServerSideComponents.Reports
                 // Placeholders {0} to {3} build an optional WHERE on the outer date_, {4} and {5}
                 // add the time columns and their GROUP BY terms, {6} and {7} append the calendar
                 // rows to each branch.
-                Command.CommandText = string.Format(@"
+                command.CommandText = string.Format(@"
                     SELECT 
                         derivedtbl_4.type_ AS [Тип],
                         accounts.describe_ AS [Валюта],
@@ -149,21 +149,21 @@ namespace PELRILOR.ServerSideComponents.Reports
                     _end_date.HasValue ? "(date_ <= ?)" : string.Empty,
                     fields,
                     group_by_fields,
-                    profit_sql,
-                    expense_sql
+                    profits_calendar,
+                    expenses_calendar
                     );
 
                 // OLE DB binds '?' markers by position, so the start date must be added before the
                 // end date, matching the order they appear in the WHERE text.
                 if (_start_date.HasValue)
-                    Command.Parameters.AddWithValue("?", _start_date).OleDbType = OleDbType.Date;
+                    command.Parameters.AddWithValue("?", _start_date).OleDbType = OleDbType.Date;
 
                 if (_end_date.HasValue)
-                    Command.Parameters.AddWithValue("?", _end_date).OleDbType = OleDbType.Date;
+                    command.Parameters.AddWithValue("?", _end_date).OleDbType = OleDbType.Date;
 
                 // The reader is handed out while the command is disposed on return;
                 // HBDataRecordCollection takes over reading the result set.
-                return new HBDataRecordCollection(Command.ExecuteReader());
+                return new HBDataRecordCollection(command.ExecuteReader());
             }
         }
 
