@@ -41,7 +41,7 @@ namespace PELRILOR.ServerSideComponents.Reports
 				// This makes a cross join of 12 months, the years and the distinct debit and
 				// credit pairs, each with sum 0. Each "TOP 1 n FROM accounts" yields one constant
 				// row only if accounts has at least one row. Months after now are left out.
-				string df_calendar = @"
+				string calendar = @"
 SELECT 
     dateserial(derivedtbl_calendar_2.year_, derivedtbl_calendar_1.month_, 1) AS date_, 
     derivedtbl_calendar_3.debit, 
@@ -90,7 +90,7 @@ WHERE (dateserial(derivedtbl_calendar_2.year_, derivedtbl_calendar_1.month_, 1) 
 						tables += String.Format("{0}UNION ALL{0}", Environment.NewLine);
 				}
 
-				return string.Format(df_calendar, tables, predicate);
+				return string.Format(calendar, tables, predicate);
 			}
 		}
 		/// <summary>
