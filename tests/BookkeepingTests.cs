@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PELRILOR.Tests
 {
-    // Expenses, profits, currency, deposits and liabilities through HBConnection (S2 to S6).
+    // Expenses, profits, currency, deposits and liabilities through HBConnection.
     public class BookkeepingTests
     {
         static readonly DateTime A = new DateTime(2023, 2, 10), B = new DateTime(2023, 5, 3), C = new DateTime(2024, 11, 20);

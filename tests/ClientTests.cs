@@ -13,7 +13,7 @@ using Xunit;
 
 namespace PELRILOR.Tests
 {
-    // The client as its start joins it (C1, C2, C4, C6, C7, C9, C10): MainWindow signs in through
+    // The client as its start joins it: MainWindow signs in through
     // Login and SelectTablespace, builds its sections and is worked through its menus and buttons,
     // under Xvfb, on a database made by the setup program. The modal dialogs are answered by a
     // timer on the window's thread, as a user would answer them.
@@ -154,7 +154,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C1_SignInChoosesTheDatabaseAndShowsTheMainWindow()
+        public void SignInChoosesTheDatabaseAndShowsTheMainWindow()
         {
             TestDatabase.Setup();
             OnUiThread(() =>
@@ -173,7 +173,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C2_EachSectionButtonShowsItsViewAndJoinsItsToolbar()
+        public void EachSectionButtonShowsItsViewAndJoinsItsToolbar()
         {
             TestDatabase.Setup();
             using (HBConnection other = Other())
@@ -226,7 +226,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C4_TheStatusStripShowsTheBalancesAfterOperations()
+        public void TheStatusStripShowsTheBalancesAfterOperations()
         {
             TestDatabase.Setup();
             OnUiThread(() =>
@@ -259,7 +259,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C6_ChangePasswordThenSignInWithTheNewOne()
+        public void ChangePasswordThenSignInWithTheNewOne()
         {
             TestDatabase.Setup();
             OnUiThread(() =>
@@ -288,7 +288,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C7_OptionsEditAndSaveTheSettings()
+        public void OptionsEditAndSaveTheSettings()
         {
             TestDatabase.Setup();
             var settings = PELRILOR.Client.Properties.Settings.Default;
@@ -321,7 +321,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C9_AboutShowsTheProgramAndTheServerVersion()
+        public void AboutShowsTheProgramAndTheServerVersion()
         {
             TestDatabase.Setup();
             OnUiThread(() =>
@@ -345,7 +345,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C10_TheReportsTreeReadsChildrenOnExpanding()
+        public void TheReportsTreeReadsChildrenOnExpanding()
         {
             TestDatabase.Setup();
             using (HBConnection other = Other())
@@ -522,7 +522,7 @@ namespace PELRILOR.Tests
             });
         }
 
-        // A part of the expense entry that the client's build needs (issue 7 joins the dialog).
+        // The number field of the expense entry.
         [Fact]
         public void ANumericControlTakesDigitsOneSeparatorAndBackspace()
         {

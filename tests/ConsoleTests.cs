@@ -40,7 +40,7 @@ namespace PELRILOR.Tests
             admin.Dispose();
         }
 
-        // M1: signing in as ADMIN adds the snap-in with its three nodes.
+        // Signing in as ADMIN adds the snap-in with its three nodes.
         [Fact]
         public void SignInAddsTheSnapInAndItsNodes()
         {
@@ -68,7 +68,7 @@ namespace PELRILOR.Tests
             Assert.Contains(database, snapIn.Connection.GetAvailableTablespace());
         }
 
-        // M2: the databases node lists the databases with their files.
+        // The databases node lists the databases with their files.
         [Fact]
         public void DatabasesAreListedWithTheirDataFiles()
         {
@@ -128,7 +128,7 @@ namespace PELRILOR.Tests
             Assert.Contains(database, Listed);
         }
 
-        // M2 properties: grants and revokes go to the server on Apply and on OK; each Apply sends
+        // Database properties: grants and revokes go to the server on Apply and on OK; each Apply sends
         // what changed since the one before.
         [Fact]
         public void DatabasePropertiesGrantAndRevokeOnApplyAndOK()
@@ -182,7 +182,7 @@ namespace PELRILOR.Tests
             Assert.Empty(Listed);
         }
 
-        // M3: users: list, create, grant a database, delete after Yes.
+        // Users: list, create, grant a database, delete after Yes.
         [Fact]
         public void UsersAreListedCreatedGrantedAndDeleted()
         {
@@ -209,7 +209,7 @@ namespace PELRILOR.Tests
             Assert.DoesNotContain("IVAN", Listed);
         }
 
-        // M4: groups: list, create, members, grant a database, delete after Yes.
+        // Groups: list, create, members, grant a database, delete after Yes.
         [Fact]
         public void GroupsAreListedCreatedGivenMembersAndDatabasesAndDeleted()
         {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace PELRILOR.Tests
 {
-    // Expense entry (C3): AddExpense opened from the expenses view's toolbar in the main window,
+    // Expense entry: AddExpense opened from the expenses view's toolbar in the main window,
     // its dialogs answered by a timer on the window's thread, as a user would answer them.
     public class ExpenseEntryTests
     {
@@ -119,7 +119,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C3_AddWithOkShowsTheEntryInTheView()
+        public void AddWithOkShowsTheEntryInTheView()
         {
             using (HBConnection other = Prepare())
             Run(on =>
@@ -145,7 +145,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C3_NextAddsSeveralAndTheViewShowsEachAtOnce()
+        public void NextAddsSeveralAndTheViewShowsEachAtOnce()
         {
             Prepare().Dispose();
             Run(on =>
@@ -171,7 +171,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C3_EditChangesTheSelectedEntry()
+        public void EditChangesTheSelectedEntry()
         {
             using (HBConnection connection = Prepare())
             using (IHBExpenses expenses = connection.CreateExpenses())
@@ -200,7 +200,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C3_NewTypeNameAndCurrencyAreCreatedAndChosen()
+        public void NewTypeNameAndCurrencyAreCreatedAndChosen()
         {
             TestDatabase.Setup();
             Run(on =>
@@ -228,7 +228,7 @@ namespace PELRILOR.Tests
         }
 
         [Fact]
-        public void C3_FindATypeByNameAndAnItemByTyping()
+        public void FindATypeByNameAndAnItemByTyping()
         {
             Prepare().Dispose();
             Run(on =>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace PELRILOR.Tests
 {
-    // The currency rates (C5, P1): RURatesProvider through its DailyInfo client against the web
+    // The currency rates: RURatesProvider through its DailyInfo client against the web
     // stand-in, started in this process and used as the HTTP proxy, as the client's start does;
     // the main window's rate labels and its report sent to the Excel stand-in; the providers
     // offered by Options.

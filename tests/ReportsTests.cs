@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PELRILOR.Tests
 {
-    // The report trees and the OLAP data of the five providers (S7, S8).
+    // The report trees and the OLAP data of the five providers.
     public class ReportsTests
     {
         static readonly DateTime A = new DateTime(2022, 12, 20), B = new DateTime(2023, 5, 3), C = new DateTime(2024, 11, 20);

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PELRILOR.Tests
 {
-    // Sign-in, the security collections, the setup program and the installer (S1, S9, S10, S11).
+    // Sign-in, the security collections, the setup program and the installer.
     public class SecurityTests
     {
         static string[] Names(IEnumerable items)

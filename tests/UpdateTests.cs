@@ -13,7 +13,7 @@ using Xunit;
 
 namespace PELRILOR.Tests
 {
-    // Check for updates and the product counter (C8): the main window's start runs the quiet check
+    // Check for updates and the product counter: the main window's start runs the quiet check
     // and posts the counter, the Help menu runs the check, against Dispatcher.php of the web
     // stand-in (versions.xml offers 2.1.0.0 and 2.0.0.0). The installed version is set as an
     // installer would leave it: ProductCode and the packed Version of its Uninstall key.
