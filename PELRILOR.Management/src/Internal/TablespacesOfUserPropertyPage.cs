@@ -26,14 +26,14 @@ namespace PELRILOR.Management.Internal
         private List<String> _added_items = new List<string>();
         private List<String> _removed_items = new List<String>();
 
-        public TablespacesOfUserPropertyPage(HBUser userDescribe, IHBConnection connection)
+        public TablespacesOfUserPropertyPage(HBUser user, IHBConnection connection)
 		{
             // This collection is created for this page alone and disposed in OnDestroy.
             _tablespaces = connection.CreateHBTablespaceCollection();
-            _user_name = userDescribe.Name;
+            _user_name = user.Name;
 
             this.Title = "Базы данных";
-            _control = new TablespaceOfEntityPropertyPageControl(userDescribe, _tablespaces);
+            _control = new TablespaceOfEntityPropertyPageControl(user, _tablespaces);
             _control.Text = "Доступные базы данных:";
             // The warning caption for a duplicate entry comes from this name.
             _control.Name = this.Title;
