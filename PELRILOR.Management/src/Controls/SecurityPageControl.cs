@@ -159,12 +159,12 @@ namespace PELRILOR.Management.Controls
         {
             get
             {
-                List<string> other = new List<string>();
+                List<string> texts = new List<string>();
                 for (Int32 i = 0; i < listView1.Items.Count; i++)
                 {
-                    other.Add(listView1.Items[i].Text);
+                    texts.Add(listView1.Items[i].Text);
                 }
-                return other.ToArray();
+                return texts.ToArray();
             }
         }
 
