@@ -88,7 +88,7 @@ namespace PELRILOR.Management
         /// Returns true only when the login dialog is confirmed and Open succeeds. An HBException
         /// is shown to the user and gives false.
         /// </summary>
-        private Boolean _InitializeComponent()
+        private Boolean _SignIn()
         {
             Login dlog = new Login(this.DisplayName);
             if (this.Console.ShowDialog(dlog) == DialogResult.OK)
@@ -137,7 +137,7 @@ namespace PELRILOR.Management
         protected override Boolean OnShowInitializationWizard()
         {
             base.OnShowInitializationWizard();
-            return _InitializeComponent();
+            return _SignIn();
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace PELRILOR.Management
             {
                 if (_connect == null)
                 {
-                    _InitializeComponent();
+                    _SignIn();
                 }
                 return _connect;
             }
