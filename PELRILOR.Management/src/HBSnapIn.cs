@@ -120,7 +120,6 @@ namespace PELRILOR.Management
         /// </summary>
         internal DialogResult InternalMessageBox(String text, String caption, MessageBoxButtons buttons, MessageBoxIcon icons)
         {
-            Microsoft.ManagementConsole.Advanced.Console snap = this.Console;
             MessageBoxParameters mbp = new MessageBoxParameters()
             {
                 Text = text,
@@ -128,7 +127,7 @@ namespace PELRILOR.Management
                 Buttons = buttons,
                 Icon = icons
             };
-            return snap.ShowDialog(mbp);
+            return this.Console.ShowDialog(mbp);
         }
 
         /// <summary>
@@ -175,8 +174,7 @@ namespace PELRILOR.Management
                 object[] attributes = this.GetType().GetCustomAttributes(typeof(SnapInSettingsAttribute), false);
                 // Relies on the SnapInSettings attribute declared on this class. The attribute is
                 // read again on every call.
-                SnapInSettingsAttribute sisa = (SnapInSettingsAttribute)attributes[0];
-                return sisa.DisplayName;
+                return ((SnapInSettingsAttribute)attributes[0]).DisplayName;
             }
         }
     }

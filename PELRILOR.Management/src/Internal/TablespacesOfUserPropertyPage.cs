@@ -95,8 +95,7 @@ namespace PELRILOR.Management.Internal
                 }
                 catch (HBException e)
                 {
-                    HBSnapIn snap = (HBSnapIn)this.ParentSheet.SnapIn;
-                    snap.ErrorMessageBox(e.Message);
+                    ((HBSnapIn)this.ParentSheet.SnapIn).ErrorMessageBox(e.Message);
                     return false;
                 }
                 return true;

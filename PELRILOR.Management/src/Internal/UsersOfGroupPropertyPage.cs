@@ -98,8 +98,7 @@ namespace PELRILOR.Management.Internal
                 }
                 catch (HBException e)
                 {
-                    HBSnapIn snap = (HBSnapIn)this.ParentSheet.SnapIn;
-                    snap.ErrorMessageBox(e.Message);
+                    ((HBSnapIn)this.ParentSheet.SnapIn).ErrorMessageBox(e.Message);
                     // Returns false after an error has been shown.
                     return false;
                 }
