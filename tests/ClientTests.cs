@@ -216,6 +216,8 @@ namespace PELRILOR.Tests
                     Assert.Same(views[0], Shown(window));
                     ((ToolStripMenuItem)MenuItem(window, "prevWindowToolStripMenuItem")).PerformClick();
                     Assert.Same(views[5], Shown(window));
+                    // On this later visit the reports toolbar, which no menu merge follows, is still in sight.
+                    Assert.True(panel.Top + views[5].Toolbar.Bottom <= views[5].Parent.Top);
 
                     // Exit closes the window.
                     ((ToolStripMenuItem)MenuItem(window, "exitToolStripMenuItem")).PerformClick();

@@ -317,6 +317,8 @@ namespace PELRILOR.Client.Forms
       }
       if(this.toolStripPanel1.Size.Width>left+((HbControl)e.Control).Toolbar.Width) this.toolStripPanel1.Join(((HbControl)e.Control).Toolbar,left,top);
       else this.toolStripPanel1.Join(((HbControl)e.Control).Toolbar,this.toolStripPanel1.Rows.Length);
+      // The panel's height follows its rows at its layout only, which a view without a menu merge would not run.
+      this.toolStripPanel1.PerformLayout();
       // мержим меню
       if(((HbControl)e.Control).Menu!=null)
       {
